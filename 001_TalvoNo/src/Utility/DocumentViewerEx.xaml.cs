@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Security;
 
 namespace TalvoNo.Utility
 {

@@ -87,4 +87,11 @@ namespace TalvoNo.Utility
 			this.Print = true;
 		}
 	}
+
+	/// <summary>
+	/// The source a page was made from. It holds nothing yet; PageData keeps one for each page.
+	/// </summary>
+	internal sealed class PageSourceData
+	{
+	}
 }

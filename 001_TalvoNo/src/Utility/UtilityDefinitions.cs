@@ -48,12 +48,14 @@ namespace TalvoNo.Utility
         SavePDF = 20,
     }
 
-    internal enum LogLevel
+    /// <summary>
+    /// Which application the launcher started: the clip editor or the print preview.
+    /// </summary>
+    internal enum ApplicationType
     {
-        Error = 0,
-        Warning = 1,
-        Information = 2,
-        Trace = 3,
+        Unknown = 0,
+        Editor = 1,
+        Preview = 2,
     }
 
     internal delegate void MethodInvoker();
