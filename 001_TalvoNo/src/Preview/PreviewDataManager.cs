@@ -707,7 +707,7 @@ namespace TalvoNo.Preview
         {
             Thickness hardMargin, optionMargin, contentMargin;
             this.GetMargins(printerInformation, out hardMargin, out optionMargin, out contentMargin, 1);
-            if (printerInformation.Direction == PageOrientation.Portrait)
+            if (printerInformation.Direction == PrinterInformation.PrintDirection.Portrait)
             {
                 pageWidth = this.printerInformation.SettingPrintTicket.PageMediaSize.Width.Value
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
@@ -979,7 +979,7 @@ namespace TalvoNo.Preview
             Thickness hardMargin, optionMargin, contentMargin;
             this.GetMargins(printerInfo, out hardMargin, out optionMargin, out contentMargin, param.ViewZoomRatio);
             double pageWidth, pageHeight;
-            if (printerInfo.Direction == PageOrientation.Portrait)
+            if (printerInfo.Direction == PrinterInformation.PrintDirection.Portrait)
             {
                 pageWidth = (double)printerInfo.SettingPrintTicket.PageMediaSize.Width.Value * param.ViewZoomRatio
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
@@ -1640,7 +1640,7 @@ namespace TalvoNo.Preview
             this.GetMargins(printerInformation, out _hardMargin, out _optionMargin, out _contentMargin, 1);
 
             double pageWidth, pageHeight, fixedWidth, xpsPixelWidth, xpsPixelHeight;
-            if (printerInformation.Direction == PageOrientation.Portrait)
+            if (printerInformation.Direction == PrinterInformation.PrintDirection.Portrait)
             {
                 pageWidth = (double)(printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio)
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
@@ -1766,7 +1766,7 @@ namespace TalvoNo.Preview
             this.GetMargins(printerInfo, out hardMargin, out optionMargin, out contentMargin, 1);
 
             double pageWidth, pageHeight;
-            if (printerInfo.Direction == PageOrientation.Portrait)
+            if (printerInfo.Direction == PrinterInformation.PrintDirection.Portrait)
             {
                 pageWidth = printerInfo.SettingPrintTicket.PageMediaSize.Width.Value
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
@@ -1851,7 +1851,7 @@ namespace TalvoNo.Preview
             this.GetMargins(printerInformation, out hardMargin, out optionMargin, out contentMargin, this.currentViewZoomRatio);
 
             double pageWidth, pageHeight, pageWidthOrgScale;
-            if (printerInformation.Direction == PageOrientation.Portrait)
+            if (printerInformation.Direction == PrinterInformation.PrintDirection.Portrait)
             {
                 pageWidth = this.printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
@@ -2022,7 +2022,7 @@ namespace TalvoNo.Preview
             this.GetMargins(printerInformation, out hardMargin, out optionMargin, out contentMargin, this.currentViewZoomRatio);
 
             double pageWidth, pageHeight, pageWidthOrgScale;
-            if (printerInformation.Direction == PageOrientation.Portrait)
+            if (printerInformation.Direction == PrinterInformation.PrintDirection.Portrait)
             {
                 pageWidth = this.printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
@@ -2135,7 +2135,7 @@ namespace TalvoNo.Preview
             this.GetMargins(printerInformation, out hardMargin, out optionMargin, out contentMargin, zoomRatio);
 
             double pageWidth, pageHeight, pageWidthOrgScale;
-            if (printerInformation.Direction == PageOrientation.Portrait)
+            if (printerInformation.Direction == PrinterInformation.PrintDirection.Portrait)
             {
                 pageWidth = this.printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * zoomRatio
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
@@ -2219,7 +2219,7 @@ namespace TalvoNo.Preview
         /// <param name="option">オプションマージン</param>
         /// <param name="content">コンテンツマージン</param>
         /// <param name="zoomRatio">倍率</param>
-        public void GetMargins(PrinterInformation information, out Thickness hard, out Thickness option, out Thickness content, double zoomRatio)
+        public void GetMargins(PrinterInformation information, out Thickness hard, out Thickness option, out Thickness content, double zoomRatio = 1)
         {
             double optionMarginTop = 0;
             double optionMarginBottom = 0;
@@ -2271,7 +2271,7 @@ namespace TalvoNo.Preview
             this.GetMargins(printerInformation, out hardMargin, out optionMargin, out contentMargin, 1);
 
             double pageWidth, pageHeight;
-            if (printerInformation.Direction == PageOrientation.Portrait)
+            if (printerInformation.Direction == PrinterInformation.PrintDirection.Portrait)
             {
                 pageWidth = this.printerInformation.SettingPrintTicket.PageMediaSize.Width.Value
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;

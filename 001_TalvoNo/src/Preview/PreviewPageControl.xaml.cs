@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 
-using XPSControls.XpsViewer;
-
 namespace TalvoNo.Preview
 {
     internal partial class PreviewPageControl : UserControl

@@ -660,10 +660,10 @@ namespace TalvoNo.Preview
                 {
                     this.cmbPreviewScale.SelectedIndex = index + 1;
                 }
-                else if (index == (int)PageViewZoomMode.FitPage ||
-                         index == (int)PageViewZoomMode.FitPageHeight ||
-                         index == (int)PageViewZoomMode.FitPageWidth ||
-                         index == (int)PageViewZoomMode.UserZoom)
+                else if (index == (int)PageViewZoomMode.PageWhole ||
+                         index == (int)PageViewZoomMode.TwoPages ||
+                         index == (int)PageViewZoomMode.PageWidth ||
+                         index == (int)PageViewZoomMode.Thumbnail)
                 {
                     // From a fit or user mode, the current ViewZoom picks the next preset step.
                     // For example, 0.6 gives index 2 (75%), and 1.0 up to 1.5 gives index 4
@@ -716,10 +716,10 @@ namespace TalvoNo.Preview
                 {
                     this.cmbPreviewScale.SelectedIndex = index - 1;
                 }
-                else if ( index == (int)PageViewZoomMode.FitPage ||
-                          index == (int)PageViewZoomMode.FitPageHeight ||
-                          index == (int)PageViewZoomMode.FitPageWidth ||
-                          index == (int)PageViewZoomMode.UserZoom)
+                else if ( index == (int)PageViewZoomMode.PageWhole ||
+                          index == (int)PageViewZoomMode.TwoPages ||
+                          index == (int)PageViewZoomMode.PageWidth ||
+                          index == (int)PageViewZoomMode.Thumbnail)
                 {
                     // Going down, ViewZoom picks the next lower preset. For example, 0.6 gives
                     // index 1 (50%), and anything at 1.5 or above gives index 4 (125%).
