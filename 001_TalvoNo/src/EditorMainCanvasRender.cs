@@ -10,7 +10,6 @@ using TalvoNo.Utility;
 using TalvoNo.Editor;
 
 using XPSControls;
-using TalvoNo.Print;
 using TalvoNo.Properties;
 using System.Linq;
 
@@ -606,7 +605,7 @@ namespace TalvoNo
                 dcGrid.Close();
             }
 
-            if (gridData.GridVisible == GridVisibilities.Visible)
+            if (gridData.GridVisible == Visibility.Visible)
             {
                 dc.DrawDrawing(gridDrawingGropu);
             }
@@ -1296,14 +1295,14 @@ namespace TalvoNo
             tLHStopFrame.Offset(clipRect.Width + 1, 0);
             DrawGuidelinesRect(dc, tLHStopFrame, trimBrush, trimPen);
 
-            if (ctrlData.ClipPartType == ClipPartTypes.None ||
+            if (ctrlData.ClipPartType == ClipPartTypes.Alone ||
                 ctrlData.ClipPartType == ClipPartTypes.Top)
             {
                 Rect tTHStopFrame = new Rect(clipRect.Left + (clipRect.Width - 10) / 2, clipRect.Top - 3, 10, 5);
                 DrawGuidelinesRect(dc, tTHStopFrame, trimBrush, trimPen);
             }
 
-            if (ctrlData.ClipPartType == ClipPartTypes.None ||
+            if (ctrlData.ClipPartType == ClipPartTypes.Alone ||
                 ctrlData.ClipPartType == ClipPartTypes.Bottom)
             {
                 Rect tBHStopFrame = new Rect(clipRect.Left + (clipRect.Width - 10) / 2,
@@ -1315,7 +1314,7 @@ namespace TalvoNo
             // lower ones.
             if (ctrlData.ClipPartType != ClipPartTypes.Middle)
             {
-                if (ctrlData.ClipPartType == ClipPartTypes.None ||
+                if (ctrlData.ClipPartType == ClipPartTypes.Alone ||
                     ctrlData.ClipPartType == ClipPartTypes.Top)
                 {
                     Rect zoomFrame = new Rect(clipRect.Left - 4, clipRect.Top - 4, 7, 7);
@@ -1329,7 +1328,7 @@ namespace TalvoNo
                     dc.DrawGeometry(zoomBrush, zoomPen, zoomFrameGeometry);
                 }
 
-                if (ctrlData.ClipPartType == ClipPartTypes.None ||
+                if (ctrlData.ClipPartType == ClipPartTypes.Alone ||
                     ctrlData.ClipPartType == ClipPartTypes.Bottom)
                 {
                     Rect zoomFrame = new Rect(clipRect.Left - 4, clipRect.Bottom - 3, 7, 7);

@@ -71,7 +71,7 @@ namespace TalvoNo.Editor
 
             foreach(ClipData clip in clipdataList)
             {
-                if (clip.GetClipType() == ClipType.Image)
+                if (clip.GetClipType() == ClipTypes.Image)
                 {
                     imageClipCount++;
                 }

@@ -80,7 +80,7 @@ namespace TalvoNo.Editor {
             clipData.EditedData.SourceData.Type = (ClipTypes)intKeyValue;
 
             // ソースが無い場合は無視
-            if (clipData.EditedData.SourceData.Type == ClipTypes.ImportedXps) {
+            if (clipData.EditedData.SourceData.Type == ClipTypes.Image) {
                 // At this point dwValue still holds the FILE_NAME text, for example "0007".
                 // Reading URL before this check would change which folder is probed.
                 string strTmp = String.Format("{0}\\{1}", ApplicationConfigurations.DataFolderPath, dwValue);

@@ -121,7 +121,7 @@ namespace TalvoNo.Editor
                     {
                         Rect clipPartRect = ClipPartRectToMainCanvasCoordinates(clipControlData);
                         //編集中を判断する
-                        if (clipData.SelectedState == ClipSelectedState.Edit)
+                        if (clipData.SelectedState == ClipSelectedState.Active)
                         {
                             // Handles are tested only for a clip in Edit state, and before the
                             // body, so a handle that overlaps the body takes priority.

@@ -6,7 +6,6 @@ namespace TalvoNo.Editor
     using System.Windows;
     using System.Windows.Controls;
     using System.Xml.Serialization;
-    using TalvoNo.Preview;
     using TalvoNo.Utility;
 
     /// <summary>クリップソースデータプロパティ定義</summary>

@@ -391,7 +391,7 @@ namespace TalvoNo.Editor
             foreach (ClipData clip in selectedClipList)
             {
                 // 選択状態の余白でないクリップは選択するのは一つだけ
-                if (clip.SelectedState == ClipSelectedState.SelectedTwo)
+                if (clip.SelectedState == ClipSelectedState.Active)
                 {
                     id = clip.GetID();
                     break;

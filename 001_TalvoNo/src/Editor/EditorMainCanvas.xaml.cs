@@ -10,7 +10,6 @@ using System.Windows.Media;
 
 using System.ComponentModel;
 using TalvoNo.Utility;
-using LowProc;
 using System.Windows.Resources;
 using System.Printing;
 using System.Windows.Controls.Primitives;

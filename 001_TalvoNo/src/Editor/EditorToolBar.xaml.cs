@@ -1,6 +1,6 @@
 using TalvoNo.Properties;
 using TalvoNo.Utility;
-using TalvoNo.Utility.PrinterInformation;
+using static TalvoNo.Utility.PrinterInformation;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -537,10 +537,10 @@ namespace TalvoNo.Editor
                     // From a fit or text mode, zoom in jumps to the first percent step above the
                     // current ViewZoom. For example, 0.6 gives 75%, and anything at or above 1.5
                     // gives 200%.
-                    if ((selectIndex == (int)PageViewZoomMode.PageFrame)
+                    if ((selectIndex == (int)PageViewZoomMode.PageWhole)
                         || (selectIndex == (int)PageViewZoomMode.PageWidth)
-                        || (selectIndex == (int)PageViewZoomMode.TextView)
-                        || (selectIndex == (int)PageViewZoomMode.PrinterScale))
+                        || (selectIndex == (int)PageViewZoomMode.TwoPages)
+                        || (selectIndex == (int)PageViewZoomMode.Thumbnail))
                     {
                         if (ViewZoom < 0.25)
                         {
@@ -583,10 +583,10 @@ namespace TalvoNo.Editor
                     // From a fit or text mode, zoom out picks a percent step by the current
                     // ViewZoom. For example, 0.6 gives 50%, 1.2 gives 100%, and anything below 0.5
                     // gives 25%.
-                    if ((selectIndex == (int)PageViewZoomMode.PageFrame)
+                    if ((selectIndex == (int)PageViewZoomMode.PageWhole)
                         || (selectIndex == (int)PageViewZoomMode.PageWidth)
-                        || (selectIndex == (int)PageViewZoomMode.TextView)
-                        || (selectIndex == (int)PageViewZoomMode.PrinterScale))
+                        || (selectIndex == (int)PageViewZoomMode.TwoPages)
+                        || (selectIndex == (int)PageViewZoomMode.Thumbnail))
                     {
                         if (ViewZoom < 0.5)
                         {

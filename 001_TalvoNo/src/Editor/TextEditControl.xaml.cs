@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.ComponentModel;
-using TalvoNo.Plotter;
 using TalvoNo.Utility;
 
 namespace TalvoNo.Editor
