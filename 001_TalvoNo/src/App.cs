@@ -27,6 +27,11 @@ namespace TalvoNo
 				return 1;
 			}
 
+			if (appType == ApplicationType.Editor && !TalvoNo.Editor.EditorApplication.ServeOrHandOver())
+			{
+				return 0;
+			}
+
 			string logFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
 			Directory.CreateDirectory(logFolder);
 			RENVANEXLogger.InitializeLogger(logFolder);

@@ -1,4 +1,7 @@
 using System;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
 
 namespace TalvoNo.Utility
 {
@@ -40,6 +43,28 @@ namespace TalvoNo.Utility
 			// Fire our event notification.
 			//
 			this.dataReceived( this , new SimpleProcessEventArgs( message ) ) ;
+		}
+
+		/// <summary>
+		/// Served for the life of the process: the default lease would disconnect it after a few
+		/// idle minutes.
+		/// </summary>
+		public override object InitializeLifetimeService()
+		{
+			return null ;
+		}
+
+		/// <summary>
+		/// Serves a new instance at ipc://channelName/ProcessCommunicationData, where a
+		/// ProcessEventTransmitter for channelName reaches it.
+		/// </summary>
+		/// <exception cref="RemotingException">Another process serves that channel.</exception>
+		internal static ProcessCommunicationData Serve( string channelName )
+		{
+			ChannelServices.RegisterChannel( new IpcServerChannel( channelName ) , false ) ;
+			ProcessCommunicationData communicationData = new ProcessCommunicationData() ;
+			RemotingServices.Marshal( communicationData , "ProcessCommunicationData" ) ;
+			return communicationData ;
 		}
 	}
 }
