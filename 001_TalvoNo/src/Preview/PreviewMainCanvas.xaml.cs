@@ -638,7 +638,13 @@ namespace TalvoNo.Preview
                     page.DocumentLoadingCompleted += this.previewPageControl_DocumentLoadingCompleted;
                     lock (this.loadingItemList)
                     {
-                        this.loadingItemList.Add(page);
+                        // The page shows each content element's document in a viewer of its own,
+                        // and each viewer raises a completion once its page is loaded, so one is
+                        // awaited per element.
+                        foreach (ContentElement contentElement in customPage.PageElement.ContentSourceList)
+                        {
+                            this.loadingItemList.Add(page);
+                        }
                     }
 
                     // This undoes the preview zoom to get print size. 100 / (ScaleRatio * 100)

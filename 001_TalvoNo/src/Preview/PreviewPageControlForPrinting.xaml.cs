@@ -32,6 +32,17 @@ namespace TalvoNo.Preview
         }
 
         /// <summary>
+        /// Wires the viewer of a content element, made by the item template, to
+        /// DocumentViewer_GetPageCompleted. The template cannot set the event itself: events of this
+        /// assembly's own types are hooked by name on the XAML's root object, which a template's
+        /// content does not reach.
+        /// </summary>
+        private void ContentCanvas_Initialized(object sender, EventArgs e)
+        {
+            ((TalvoNo.Utility.DocumentViewerEx)((Canvas)sender).Children[0]).GetPageCompleted += this.DocumentViewer_GetPageCompleted;
+        }
+
+        /// <summary>
         /// DocumentViewer.GetPageCompletedイベントが発生したときの処理
         /// </summary>
         private void DocumentViewer_GetPageCompleted(object sender, GetPageCompletedEventArgs args)
