@@ -621,7 +621,7 @@ namespace TalvoNo.Preview
         /// </summary>
         private void EnableZoomButton()
         {
-            // Zoom In stops at index 5 (150%) and Zoom Out at index 0 (25%). The fit and
+            // Zoom In stops at index 5 (200%) and Zoom Out at index 0 (25%). The fit and
             // user-setting entries, indexes 6 to 9, leave both buttons enabled.
             if (this.cmbPreviewScale.SelectedIndex == 5)
             {
@@ -667,7 +667,7 @@ namespace TalvoNo.Preview
                 {
                     // From a fit or user mode, the current ViewZoom picks the next preset step.
                     // For example, 0.6 gives index 2 (75%), and 1.0 up to 1.5 gives index 4
-                    // (125%). This relies on the fit and user enum values being 6 or higher, so
+                    // (150%). This relies on the fit and user enum values being 6 or higher, so
                     // the index < 5 branch does not catch them.
                     if (this.ViewZoom < 0.25)
                     {
@@ -722,7 +722,7 @@ namespace TalvoNo.Preview
                           index == (int)PageViewZoomMode.Thumbnail)
                 {
                     // Going down, ViewZoom picks the next lower preset. For example, 0.6 gives
-                    // index 1 (50%), and anything at 1.5 or above gives index 4 (125%).
+                    // index 1 (50%), and anything at 1.5 or above gives index 4 (150%).
                     if (this.ViewZoom < 0.5)
                     {
                         this.cmbPreviewScale.SelectedIndex = 0;
@@ -767,7 +767,7 @@ namespace TalvoNo.Preview
                 }
                 this.viewZoomInButton.IsEnabled = true;
             }
-            else if (index == 5)  //倍率が150%の場合
+            else if (index == 5)  //倍率が200%の場合
             {
                 if (this.viewZoomInButton.IsEnabled == true)
                 {
