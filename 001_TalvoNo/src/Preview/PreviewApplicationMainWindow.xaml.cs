@@ -574,6 +574,7 @@ namespace TalvoNo.Preview
             {
                 // 設定を更新します。//
                 this.previewDataManager.OptionData = optionSetting.EditedData;
+                this.previewDataManager.OptionData.SavePreviewOptionData();
 
                 //オプションによって、印刷マージンを調整します。 //
                 double topMargin = 0;
@@ -1422,6 +1423,7 @@ namespace TalvoNo.Preview
                     this.canvasMain.GetPageZoomRatio());
             }
             this.canvasMain.DragMarginChanged += new EventHandler<DragMarginChangedEventArgs>(this.canvasMain_DragMarginChanged);
+            this.canvasMain.PrintStatusChanged += new EventHandler<EventArgs>(this.canvasMain_PrintStatusChanged);
 
             if (isDebug || this.previewType == PreviewType.SimpleClip)
             {
