@@ -161,7 +161,7 @@ namespace TalvoNo.Utility
 				// An undeclared namespace gives an empty prefix, so later comparisons become
 				// ":Name".
 				prefixPsf = node.GetPrefixOfNamespace( "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework" );
-				prefixCanon = node.GetPrefixOfNamespace( "http://www.canon.com/ns/printschema/inkjet/v100" );
+				prefixCanon = node.GetPrefixOfNamespace( "http://www.selnevel.com/ns/printschema/inkjet/v100" );
 				prefixPsk = node.GetPrefixOfNamespace( "http://schemas.microsoft.com/windows/2003/08/printing/printschemakeywords" );
 			}
 
@@ -420,7 +420,7 @@ namespace TalvoNo.Utility
                         // This replaces the prefixes taken from the ticket with the capabilities
                         // document's own prefixes, and they stay replaced for UpdatePrintTicket
                         // afterwards.
-                        this.prefixCanon = node.GetPrefixOfNamespace("http://www.canon.com/ns/printschema/inkjet/v100");
+                        this.prefixCanon = node.GetPrefixOfNamespace("http://www.selnevel.com/ns/printschema/inkjet/v100");
                         this.prefixPsk = node.GetPrefixOfNamespace("http://schemas.microsoft.com/windows/2003/08/printing/printschemakeywords");
                     }
                     XmlNodeList rootFeature = printCapabilitiesXmlDocument.GetElementsByTagName("Feature", this.prefixSchema);
