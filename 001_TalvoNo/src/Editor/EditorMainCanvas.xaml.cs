@@ -529,6 +529,17 @@ namespace TalvoNo.Editor
                 {
                     EditorPageViewModel pageModel = new EditorPageViewModel();
                     data.PageViewModelCollection.Add(pageModel);
+
+                    // The page's print check box; its index in checkBoxList is the page index
+                    // that printCheckBox_Checked and printCheckBox_Unchecked look up.
+                    CheckBox printCheckBox = new CheckBox();
+                    checkBoxList.Add(printCheckBox);
+                    mainCanvas.Children.Add(printCheckBox);
+                    printCheckBox.DataContext = pageModel;
+                    printCheckBox.SetBinding(CheckBox.ContentProperty, "CheckBoxContent");
+                    printCheckBox.SetBinding(CheckBox.IsCheckedProperty, "Print");
+                    printCheckBox.Checked += new RoutedEventHandler(printCheckBox_Checked);
+                    printCheckBox.Unchecked += new RoutedEventHandler(printCheckBox_Unchecked);
                 }
             }
 
@@ -538,7 +549,19 @@ namespace TalvoNo.Editor
                 for (int i = dataCount - 1; i > pageCount - 1; i--)
                 {
                     data.PageViewModelCollection.RemoveAt(i);
+                    mainCanvas.Children.Remove(checkBoxList[i]);
+                    checkBoxList.RemoveAt(i);
                 }
+            }
+
+            // Each view model takes its page again, as the page list has just been laid out anew,
+            // and the page's check box stands under the page and its shadow.
+            for (int i = 0; i < pageCount; i++)
+            {
+                PageData page = data.PageManager.PageList[i];
+                data.PageViewModelCollection[i].PageData = page;
+                Canvas.SetLeft(checkBoxList[i], page.PageArea.Left);
+                Canvas.SetTop(checkBoxList[i], page.PageArea.Bottom + 8);
             }
 
             this.data.GridData.GridZoom = data.PageManager.PaperZoom;
