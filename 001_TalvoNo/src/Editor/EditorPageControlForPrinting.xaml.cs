@@ -37,6 +37,16 @@ namespace TalvoNo.Editor
             remove { documentLoadingCompleted -= value; }
         }
         /// <summary>
+        /// Wires the viewer of an image clip, made by the item template, to
+        /// DocumentViewer_GetPageCompleted: events of this assembly's own types are hooked by name
+        /// on the XAML's root object, which a template's content does not reach.
+        /// </summary>
+        private void ImageClipGrid_Initialized(object sender, EventArgs e)
+        {
+            ((TalvoNo.Utility.DocumentViewerEx)((System.Windows.Controls.Grid)sender).Children[0]).GetPageCompleted += this.DocumentViewer_GetPageCompleted;
+        }
+
+        /// <summary>
         /// ページ描画完了イベントハンドラ
         /// </summary>
         private void DocumentViewer_GetPageCompleted(object sender, GetPageCompletedEventArgs args)
