@@ -6,66 +6,69 @@ using TalvoNo.Utility;
 
 namespace TalvoNo
 {
-	/// <summary>
-	/// The program's start. The launcher passes: &lt;Editor|Preview&gt; &lt;detail type&gt; &lt;ID&gt; [&lt;ID2&gt;].
-	/// </summary>
-	internal sealed class App : Application
-	{
-		private INEWPApplication application;
+    /// <summary>
+    /// The program's start. The launcher passes: &lt;Editor|Preview&gt; &lt;detail type&gt; &lt;ID&gt; [&lt;ID2&gt;].
+    /// </summary>
+    internal sealed class App : Application
+    {
+        private INEWPApplication application;
 
-		[STAThread]
-		public static int Main(string[] args)
-		{
-			ApplicationType appType = ApplicationType.Unknown;
-			if (args.Length >= 3)
-			{
-				appType = args[0] == "Editor" ? ApplicationType.Editor
-					: args[0] == "Preview" ? ApplicationType.Preview : ApplicationType.Unknown;
-			}
-			if (appType == ApplicationType.Unknown)
-			{
-				return 1;
-			}
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            ApplicationType appType = ApplicationType.Unknown;
+            if (args.Length >= 3)
+            {
+                appType = args[0] == "Editor" ? ApplicationType.Editor
+                    : args[0] == "Preview" ? ApplicationType.Preview : ApplicationType.Unknown;
+            }
+            if (appType == ApplicationType.Unknown)
+            {
+                return 1;
+            }
 
-			if (appType == ApplicationType.Editor && !TalvoNo.Editor.EditorApplication.ServeOrHandOver())
-			{
-				return 0;
-			}
+            if (appType == ApplicationType.Editor && !TalvoNo.Editor.EditorApplication.ServeOrHandOver())
+            {
+                return 0;
+            }
 
-			string logFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
-			Directory.CreateDirectory(logFolder);
-			RENVANEXLogger.InitializeLogger(logFolder);
+            string logFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+            Directory.CreateDirectory(logFolder);
+            RENVANEXLogger.InitializeLogger(logFolder);
 
-			// A false result still goes on: the default 1 by 1 startup rectangle places the window
-			// without loaded settings.
-			ApplicationConfigurations.Initialize(appType, args[1], args[2], args.Length > 3 ? args[3] : null);
+            if (!ApplicationConfigurations.Initialize(appType, args[1], args[2], args.Length > 3 ? args[3] : null))
+            {
+                RENVANEXLogger.Logging(LogLevel.Error, "XpsAppInfo.xml is missing or can't be read.");
+                RENVANEXLogger.EndLogging();
+                return 1;
+            }
 
-			App app = new App();
-			RENVANEXInvoker.Startup(app.Dispatcher);
-			app.DispatcherUnhandledException += App_DispatcherUnhandledException;
-			try
-			{
-				app.application = (appType == ApplicationType.Editor)
-					? (INEWPApplication)new TalvoNo.Editor.EditorApplication()
-					: new TalvoNo.Preview.PreviewApplication();
-				app.MainWindow = app.application.MainWindow;
-				app.MainWindow.Show();
-				return app.Run();
-			}
-			finally
-			{
-				if (app.application != null)
-				{
-					app.application.Dispose();
-				}
-				RENVANEXInvoker.Shutdown();
-				RENVANEXLogger.EndLogging();
-			}
-		}
+            App app = new App();
+            RENVANEXInvoker.Startup(app.Dispatcher);
+            app.DispatcherUnhandledException += App_DispatcherUnhandledException;
+            try
+            {
+                app.application = (appType == ApplicationType.Editor)
+                    ? (INEWPApplication)new TalvoNo.Editor.EditorApplication()
+                    : new TalvoNo.Preview.PreviewApplication();
+                app.MainWindow = app.application.MainWindow;
+                app.MainWindow.Show();
+                return app.Run();
+            }
+            finally
+            {
+                if (app.application != null)
+                {
+                    app.application.Dispose();
+                }
+                RENVANEXInvoker.Shutdown();
+                RENVANEXLogger.EndLogging();
+            }
+        }
 
-		private static void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
-		{
-			RENVANEXLogger.Logging(LogLevel.Fatal, e.Exception.ToString());
-		}
-	}
+        private static void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            RENVANEXLogger.Logging(LogLevel.Fatal, e.Exception.ToString());
+        }
+    }
 }

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -21,12 +22,23 @@ namespace TalvoNo.Tests
         }
 
         [Fact]
-        public void EveryImageThePrintSettingsWindowLoadsIsBuiltIn()
+        public void FormatStringsShowTheValuesTheirCallersPass()
         {
-            string source = File.ReadAllText(Path.Combine(RepositoryRoot(), "001_TalvoNo", "src", "Utility", "PrintSettingsWindow.xaml.cs"));
-            string[] images = Regex.Matches(source, "/ewpexapp;component/(Images/[^\"]+)")
-                .Cast<Match>().Select(m => m.Groups[1].Value.ToLowerInvariant()).Distinct().ToArray();
-            Assert.Equal(16, images.Length);
+            // PageElement.PageCountString and ConvertorPixelToMilliMargin format these.
+            Assert.Equal("Page 2 / 5", string.Format(TalvoNo.Properties.Resources.labelPrintHeaderPageNumber, 2, 5));
+            Assert.Equal("12.5 mm", string.Format(CultureInfo.InvariantCulture, TalvoNo.Properties.Resources.labelMarginMM, 12.46));
+            Assert.Equal("0.49 in", string.Format(CultureInfo.InvariantCulture, TalvoNo.Properties.Resources.labelMarginInches, 0.4906));
+        }
+
+        [Fact]
+        public void EveryImageTheProgramLoadsIsBuiltIn()
+        {
+            string[] images = Directory.EnumerateFiles(Path.Combine(RepositoryRoot(), "001_TalvoNo", "src"), "*.*", SearchOption.AllDirectories)
+                .Where(path => (path.EndsWith(".cs") || path.EndsWith(".xaml")) && !path.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
+                .SelectMany(path => Regex.Matches(File.ReadAllText(path), @"Images/[\w.]+\.png").Cast<Match>())
+                .Select(m => m.Value.ToLowerInvariant()).Distinct().ToArray();
+            // The print settings window's 16, the toolbar icons and the margin grip.
+            Assert.Equal(55, images.Length);
 
             using (Stream stream = Program.GetManifestResourceStream("ewpexapp.g.resources"))
             using (ResourceReader reader = new ResourceReader(stream))
