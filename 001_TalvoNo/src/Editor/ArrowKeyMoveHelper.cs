@@ -96,9 +96,9 @@ namespace TalvoNo.Editor
         /// <param name="canvasSize">キャンバス情報</param>
         public void ArrowKeyDown(KeyEventArgs e, Size canvasSize)
         {
-            // Does nothing without an active clip, or when move mode is None.
+            // Does nothing without an active clip, or while a mouse move is in progress.
             if (this.data.ClipListHelper.GetActiveClip() == null
-                 || ClipMoveMode.None == this.data.MoveMode)
+                 || ClipMoveMode.Mouse == this.data.MoveMode)
             {
                 return;
             }

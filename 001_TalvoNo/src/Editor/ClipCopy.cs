@@ -15,7 +15,8 @@ namespace TalvoNo.Editor
     class ClipCopy
     {
         /// <summary>
-        /// The clip list, shared with the canvas.
+        /// The canvas's clip list helper, so that pasted image copies are recorded in the
+        /// temporary clip IDs that are cleaned up at exit.
         /// </summary>
         private ClipListHelper clipListHelper;
 
@@ -27,11 +28,11 @@ namespace TalvoNo.Editor
         /// <summary>
         /// Initializes a new instance of the class.
         /// </summary>
-        /// <param name="clipList">Clip list; it is changed in place.</param>
+        /// <param name="clipListHelper">The canvas's clip list helper; its list is changed in place.</param>
         /// <param name="moveRange">Editable size of one page.</param>
-        public ClipCopy(List<ClipData> clipList, Size moveRange)
+        public ClipCopy(ClipListHelper clipListHelper, Size moveRange)
         {
-            this.clipListHelper = new ClipListHelper(clipList);
+            this.clipListHelper = clipListHelper;
             this.moveRange = moveRange;
         }
 

@@ -43,7 +43,7 @@ namespace TalvoNo.Editor
         {
             data.CopyState = ClipCopyState.Copy;
             data.CommandState.IsPasteEnable = true;
-            ClipCopy clipCopy = new ClipCopy(data.ClipListHelper.ClipList, data.MoveRange);
+            ClipCopy clipCopy = new ClipCopy(data.ClipListHelper, data.MoveRange);
             clipCopy.Copy();
         }
 
@@ -52,7 +52,7 @@ namespace TalvoNo.Editor
             data.CopyState = ClipCopyState.Cut;
             data.CommandState.IsPasteEnable = true;
 
-            ClipCopy clipCopy = new ClipCopy(data.ClipListHelper.ClipList, data.MoveRange);
+            ClipCopy clipCopy = new ClipCopy(data.ClipListHelper, data.MoveRange);
             clipCopy.Cut();
 
             mainCanvas.InvalidateVisual();
@@ -93,7 +93,7 @@ namespace TalvoNo.Editor
             }
 
 
-            ClipCopy clipCopy = new ClipCopy(data.ClipListHelper.ClipList, data.MoveRange);
+            ClipCopy clipCopy = new ClipCopy(data.ClipListHelper, data.MoveRange);
             EditManager edit = new EditManager(data.ClipListHelper, data.PageManager, canvasSize, GripTypes.Move, data.MoveRange, data.EditorElement);
 
            data.PageCount = clipCopy.Paste(data.CopyState, data.PageCount, edit, data.ContextMenuPosition);

@@ -1066,6 +1066,7 @@ namespace TalvoNo.Editor
             this.textEditWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.textEditWindow.Docking();
             this.textEditWindow.Show();
+            this.textEditControl.IsDocking = false;
             this.textEditControl.Visibility = Visibility.Visible;
 
             this.OnMove();
@@ -1081,6 +1082,7 @@ namespace TalvoNo.Editor
             // Inserted at index 0 so the editor docks ahead of the ScrollViewer in the DockPanel.
             mainDockPanel.Children.Insert(0, textEditControl);
             this.AdjustControlPos();
+            this.textEditControl.IsDocking = true;
             this.textEditControl.Visibility = Visibility.Visible;
 
             // The viewer width changes when the editor docks or floats, so the screen rectangle is

@@ -453,6 +453,15 @@ namespace TalvoNo.Editor
                 return;
             }
 
+            // Each page's print check box stands under the page and its shadow, wherever the pages
+            // have just been laid out: a page count change, a zoom or a resize.
+            for (int i = 0; i < checkBoxList.Count && i < data.PageManager.PageList.Count; i++)
+            {
+                Rect pageArea = data.PageManager.PageList[i].PageArea;
+                Canvas.SetLeft(checkBoxList[i], pageArea.Left);
+                Canvas.SetTop(checkBoxList[i], pageArea.Bottom + 8);
+            }
+
             Size calcSize = data.PageManager.GetCanvasSizeFromPagePosition();
             if (calcSize.Height < data.ScrollViewSize.Height)
             {
@@ -554,14 +563,10 @@ namespace TalvoNo.Editor
                 }
             }
 
-            // Each view model takes its page again, as the page list has just been laid out anew,
-            // and the page's check box stands under the page and its shadow.
+            // Each view model takes its page again, as the page list has just been laid out anew.
             for (int i = 0; i < pageCount; i++)
             {
-                PageData page = data.PageManager.PageList[i];
-                data.PageViewModelCollection[i].PageData = page;
-                Canvas.SetLeft(checkBoxList[i], page.PageArea.Left);
-                Canvas.SetTop(checkBoxList[i], page.PageArea.Bottom + 8);
+                data.PageViewModelCollection[i].PageData = data.PageManager.PageList[i];
             }
 
             this.data.GridData.GridZoom = data.PageManager.PaperZoom;
@@ -725,7 +730,7 @@ namespace TalvoNo.Editor
                     case Key.Right:
                     case Key.Up:
                     case Key.Down:
-                        arrowKeyMoveHelper.ArrowKeyDown(e, new Size(this.mainCanvas.ActualWidth, this.mainCanvas.ActualHeight));
+                        arrowKeyMoveHelper.ArrowKeyDown(e, new Size(data.ScrollViewSize.Width, data.ScrollViewSize.Height));
                         break;
                     case Key.Delete:
                         if (this.data.CommandState.IsClipDeleteEnable)
@@ -843,7 +848,7 @@ namespace TalvoNo.Editor
 
             if (e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Up || e.Key == Key.Down)
             {
-                arrowKeyMoveHelper.ArrowKeyUp(e, new Size(this.mainCanvas.ActualWidth, this.mainCanvas.ActualHeight));
+                arrowKeyMoveHelper.ArrowKeyUp(e, new Size(data.ScrollViewSize.Width, data.ScrollViewSize.Height));
             }
         }
 
@@ -1085,7 +1090,7 @@ namespace TalvoNo.Editor
         }
         public void PasteClips()
         {
-            clipCopyHelper.PasteClips(new Size(mainCanvas.ActualWidth, mainCanvas.ActualHeight));
+            clipCopyHelper.PasteClips(new Size(data.ScrollViewSize.Width, data.ScrollViewSize.Height));
 
             this.OnActiveClip(null, null);
         }
