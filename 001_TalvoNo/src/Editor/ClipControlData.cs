@@ -166,6 +166,11 @@ namespace TalvoNo.Editor
         public double PrintContentHeight { get; set; }
 
         /// <summary>
+        /// Gets or sets the zoom, in percent, at which the document viewer prints the part.
+        /// </summary>
+        public double DocumentViewerZoom { get; set; }
+
+        /// <summary>
         /// Gets or sets the margin that centres a small part in its document viewer.
         /// </summary>
         public Thickness DocumentViewerAdjustMargin

@@ -161,6 +161,7 @@ namespace TalvoNo.Editor
                     clip.PrintContentWidth = contentWidth;
                     clip.PrintContentHeight = contentHeight;
                     clip.DocumentViewerAdjustMargin = new Thickness(adjustLeft, adjustTop, 0, 0);
+                    clip.DocumentViewerZoom = clip.ClipZoom * 100;
 
                     #endregion
 

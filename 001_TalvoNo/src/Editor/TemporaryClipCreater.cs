@@ -256,6 +256,12 @@ namespace TalvoNo.Editor
                 this._IsSizingText = false;
                 this.parentControl.Cursor = null;
             }
+
+            // Like the other ends of an insert, the cancellation stops the renderer's insert guides.
+            this.canvasRender.IsInsertingTemporaryClip = false;
+            this.canvasRender.IsInsertingImage = false;
+            this.canvasRender.IsinsertingText = false;
+            this.parentControl.InvalidateVisual();
         }
 
         /// <summary>

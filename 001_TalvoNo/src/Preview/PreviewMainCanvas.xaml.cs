@@ -308,9 +308,10 @@ namespace TalvoNo.Preview
             var customPageData = this.customPageDataList[this.previewMarginList.Count];
 
             PreviewMarginControl marginControl = new PreviewMarginControl();
-            // The control is shifted left by 44 and up by 22 from the page corner. Its PaperSize
-            // gets the same +1 width and +2 height as the white sheet drawn in OnRender.
-            marginControl.Margin = new Thickness(aPageData.PageArea.Left - 44, aPageData.PageArea.Top - 22, 0, 0);
+            // The control is shifted left and up by its arrow size, 22, so that its paper lies on
+            // the page. Its PaperSize gets the same +1 width and +2 height as the white sheet drawn
+            // in OnRender.
+            marginControl.Margin = new Thickness(aPageData.PageArea.Left - 22, aPageData.PageArea.Top - 22, 0, 0);
             marginControl.Visibility = Visibility.Visible;
             // Zoom converts margin sums into screen units. The print margin is content + hard +
             // option, and the minimum margin leaves out content, so dragging cannot go inside the
