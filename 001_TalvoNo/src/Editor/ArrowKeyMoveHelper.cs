@@ -199,6 +199,11 @@ namespace TalvoNo.Editor
             }
 
             // Releasing the key always returns to the 1-pixel step for the next press.
+            if (null != this.timer)
+            {
+                this.timer.Stop();
+                this.timer = null;
+            }
             this.data.OneSecondPressed = false;
 
             // Key-up also moves the clip one more pixel in the key's direction before the move
