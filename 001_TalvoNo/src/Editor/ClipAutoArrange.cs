@@ -17,8 +17,8 @@ namespace TalvoNo.Editor
         private static ClipListHelper clipListHelper = new ClipListHelper();
 
         /// <summary>
-        /// The layout cursor is static state shared by all calls. AutoArrange never resets
-        /// startPoint or lastEndPoint, so their earlier values carry into it.
+        /// The layout cursor is static state shared by all calls. Each arrange call resets
+        /// startPoint and lastEndPoint before laying out clips.
         /// </summary>
         private static Size editorialSize;                  /* 編集側サイズ */
         private static Point startPoint = new Point(0, 0);  /* クリップ起点座標 */
@@ -33,6 +33,8 @@ namespace TalvoNo.Editor
         public static int AutoArrange(List<ClipData> clipDataList, Size editSize)
         {
             editorialSize = editSize;
+            startPoint = new Point(0, 0);
+            lastEndPoint = new Point(0, 0);
             clipListHelper = new ClipListHelper(clipDataList);
 
             // An empty list still counts as one page.
