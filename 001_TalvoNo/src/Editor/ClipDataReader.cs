@@ -107,15 +107,17 @@ namespace TalvoNo.Editor {
             ReadString(registryKeyOfClipData, REG_KEY_TITLE, ref dwValue);
             clipData.EditedData.SourceData.Title = dwValue;
 
-            // A missing size value reads as -1, which yields a Size with a -1 dimension. The Size
+            // A missing size value reads as -1, and the size is then left unset, since the Size
             // constructor throws on a negative width or height.
             ReadDWORD(registryKeyOfClipData, REG_KEY_EMF_SIZE_ORG_X, ref intTempKeyValue1);
             ReadDWORD(registryKeyOfClipData, REG_KEY_EMF_SIZE_ORG_Y, ref intTempKeyValue2);
-            clipData.EditedData.SourceData.OriginalSize = new Size(intTempKeyValue1, intTempKeyValue2);
+            if (intTempKeyValue1 >= 0 && intTempKeyValue2 >= 0)
+                clipData.EditedData.SourceData.OriginalSize = new Size(intTempKeyValue1, intTempKeyValue2);
 
             ReadDWORD(registryKeyOfClipData, REG_KEY_BMP_SIZE_X, ref intTempKeyValue1);
             ReadDWORD(registryKeyOfClipData, REG_KEY_BMP_SIZE_Y, ref intTempKeyValue2);
-            clipData.EditedData.SourceData.BmpSize = new Size(intTempKeyValue1, intTempKeyValue2);
+            if (intTempKeyValue1 >= 0 && intTempKeyValue2 >= 0)
+                clipData.EditedData.SourceData.BmpSize = new Size(intTempKeyValue1, intTempKeyValue2);
 
             // Any nonzero value counts as true, so a missing value, read as -1, becomes true.
             ReadDWORD(registryKeyOfClipData, REG_KEY_CHECKED, ref intKeyValue);
@@ -164,12 +166,14 @@ namespace TalvoNo.Editor {
         }
 
         /// <summary>
-        /// Same count as ClipDataWriter.GetRegClipCount. It throws if the clips root key is
+        /// Same count as ClipDataWriter.GetRegClipCount. It returns 0 if the clips root key is
         /// missing.
         /// </summary>
         public static int GetClipCount() {
             RegistryKey registryRecentFolders = Registry.CurrentUser.OpenSubKey(
                                                                     GetRegKeyClips());
+            if (registryRecentFolders == null)
+                return 0;
 
             string[] subKeyNames = registryRecentFolders.GetSubKeyNames();
             registryRecentFolders.Close();
