@@ -424,11 +424,9 @@ namespace TalvoNo.Editor
                     return null;
                 }
             }
-            // If the width branch already shrank the image, this branch recomputes magni from the
-            // unscaled h, which is still above 1600. The only shape that reaches here after the
-            // width check passed is an image that is 1600 or smaller in both dimensions after
-            // scaling.
-            if (h > 1600)
+            // The height is tested after the width scaling, so an image already fitted by the
+            // width branch skips this branch.
+            if ((h * magni) > 1600)
             {
                 magni = 1600 / h;
                 if ((w * magni) > 1600)
