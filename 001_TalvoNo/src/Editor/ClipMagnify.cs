@@ -566,6 +566,13 @@ namespace TalvoNo.Editor
 					zoom = maxWidthZoom;
 				}
 
+				// 高さの最大倍率も超えないようにする
+				if ((maxHeightZoom != 0) &&
+					(zoom > maxHeightZoom))
+				{
+					zoom = maxHeightZoom;
+				}
+
 				// 最小・最大倍率チェック
 				if ((zoom < this.minZoom) ||
 					(widthZoom < this.minZoom))
@@ -637,7 +644,7 @@ namespace TalvoNo.Editor
 				case GripTypes.ZoomLeftTop:
 					// The opposite corner stays put; for the right-bottom grip the top-left is
 					// already that fixed corner, so nothing changes.
-					this.activeClip.PageLeftTop = new Point(this.clipRect.Right - (clip.Width * zoom), this.clipRect.Bottom - (clip.Height * zoom));
+					this.activeClip.PageLeftTop = new Point(this.clipRect.Right - (clip.Width * zoom), Math.Max(0.0, this.clipRect.Bottom - (clip.Height * zoom)));
 					break;
 
 				// 右上（左下を固定）
