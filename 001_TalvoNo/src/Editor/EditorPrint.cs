@@ -193,9 +193,14 @@ namespace TalvoNo.Editor
         /// </summary>
         public void CreatePdf(PageDataCollection pageDataCollection, ClipListHelper helper, EditorElement editorElement, double viewZoom, string pdfPath, Window progressOwner, PrinterInformation info, PrinterConfigurator conf)
         {
-            // Print blocks in a modal progress dialog, so xpsPath is set when the PDF conversion
-            // starts.
+            // Print blocks in a modal progress dialog, so xpsPath is set when it returns, unless
+            // the dialog was cancelled.
+            xpsPath = null;
             Print(pageDataCollection, helper, editorElement, viewZoom, progressOwner, true);
+            if (xpsPath == null)
+            {
+                return;
+            }
 
             // XPS から PDFを作成
             PrinterConfigurator.CreatePdf(xpsPath, pdfPath, info, conf);
