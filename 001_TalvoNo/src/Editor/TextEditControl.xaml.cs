@@ -299,6 +299,7 @@ namespace TalvoNo.Editor
             if (_IsDocking == true)
             {
                 _IsMoving = false;
+                ReleaseMouseCapture();
                 return;
             }
 
