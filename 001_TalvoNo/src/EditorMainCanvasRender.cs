@@ -421,12 +421,12 @@ namespace TalvoNo
 
             gridDrawingGropu = null;
 
-            // The worker is stopped by setting threadCancel and joining; Join runs only when the
-            // thread state is exactly Background, so a sleeping or waiting worker is not awaited.
+            // The worker is stopped by setting threadCancel and joining; a live worker is always
+            // awaited, whether running, sleeping or waiting.
             if (pngThread != null && pngThread.IsAlive)
             {
                 threadCancel = true;
-                if (pngThread.ThreadState == System.Threading.ThreadState.Background)
+                if (pngThread.IsAlive)
                 {
                     pngThread.Join();
                 }
@@ -438,7 +438,7 @@ namespace TalvoNo
             if (refreshPngThread != null && refreshPngThread.IsAlive)
             {
                 threadCancel = true;
-                if (refreshPngThread.ThreadState == System.Threading.ThreadState.Background)
+                if (refreshPngThread.IsAlive)
                 {
                     refreshPngThread.Join();
                 }
@@ -1445,6 +1445,18 @@ namespace TalvoNo
         /// <param name="text">If true, it is valid for text.</param>
         public void SetEviction(bool image, bool text)
         {
+            if (pngThread != null && pngThread.IsAlive)
+            {
+                threadCancel = true;
+                pngThread.Join();
+            }
+            if (refreshPngThread != null && refreshPngThread.IsAlive)
+            {
+                threadCancel = true;
+                refreshPngThread.Join();
+            }
+            threadCancel = false;
+
             evictionImage = image;
             evictionText = text;
 

@@ -286,7 +286,9 @@ namespace TalvoNo.Editor
 
         private void canvasRender_CompleteCreatePng(object sender, EventArgs e)
         {
-            CompleteCreatePng(this, new EventArgs());
+            // Queued rather than called directly: the render workers raise this, and a UI thread
+            // that joins a worker must not wait while that worker waits for the UI thread.
+            RENVANEXInvoker.BeginInvoke(new MethodInvoker(() => { CompleteCreatePng(this, new EventArgs()); }));
         }
 
         private void canvasRender_InvalidateMainCanvas(object sender, EventArgs e)
