@@ -161,9 +161,10 @@ namespace TalvoNo.Preview
                     return;
                 }
                 this.pageNumber = value;
-                // The name raised here is "Print", not "PageNumber", so bindings to PageNumber are
-                // not refreshed by this setter.
-                onPropertyChangedHandler(this, new PropertyChangedEventArgs("Print"));
+                // PageCountString is computed from pageNumber, so its change is raised
+                // together with this one.
+                onPropertyChangedHandler(this, new PropertyChangedEventArgs("PageNumber"));
+                onPropertyChangedHandler(this, new PropertyChangedEventArgs("PageCountString"));
             }
         }
 
@@ -217,9 +218,7 @@ namespace TalvoNo.Preview
             set
             {
                 this.contentUri = value;
-                // The name raised here is "ContentUrl", not "ContentUri", so a binding to
-                // ContentUri is not refreshed by this setter.
-                onPropertyChangedHandler(this, new PropertyChangedEventArgs("ContentUrl"));
+                onPropertyChangedHandler(this, new PropertyChangedEventArgs("ContentUri"));
             }
         }
 
