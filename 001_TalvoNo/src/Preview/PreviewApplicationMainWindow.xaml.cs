@@ -738,9 +738,11 @@ namespace TalvoNo.Preview
             Thickness margin = new Thickness(printerConfig.PrinterInfo.LeftMargin, printerConfig.PrinterInfo.TopMargin, printerConfig.PrinterInfo.RightMargin, printerConfig.PrinterInfo.BottomMargin);
             System.Drawing.Printing.Margins hardMargin = new System.Drawing.Printing.Margins(previewDataManager.HardMargin.Left, previewDataManager.HardMargin.Top, previewDataManager.HardMargin.Right, previewDataManager.HardMargin.Bottom);
             bool isLandscape = (printerConfig.PrinterInfo.Direction == PrinterInformation.PrintDirection.Landscape) ? true : false;
-            // The same option height is passed for both top and bottom here, whether or not those
-            // options are enabled. InitPrintArea passes zero for disabled options.
-            PageSetupHelper.AdjustPrintArea(printerConfig, margin, hardMargin, isLandscape, previewDataManager.OptionMarginHeight, previewDataManager.OptionMarginHeight);
+            // Option bands add to the top or bottom only when they are enabled, as in
+            // InitPrintArea, which passes zero for disabled options.
+            double topOptionMargin = (previewDataManager.OptionData.ShouldTitleAndPageNumber == true) ? previewDataManager.OptionMarginHeight : 0;
+            double bottomOptionMargin = (previewDataManager.OptionData.ShouldPrintAddressAndDate == true) ? previewDataManager.OptionMarginHeight : 0;
+            PageSetupHelper.AdjustPrintArea(printerConfig, margin, hardMargin, isLandscape, topOptionMargin, bottomOptionMargin);
         }
 
         #endregion
