@@ -135,9 +135,12 @@ namespace TalvoNo.Preview
 
         public PageElement[] GetAllPages()
         {
-            // Reads without taking the lock, unlike the other members, so it may run while another
-            // thread changes the list.
-            return (pageElements.ToArray());
+            // Copies under the same lock as the other members, so the copy is never taken while
+            // another thread changes the list.
+            lock (pageElements)
+            {
+                return (pageElements.ToArray());
+            }
         }
         #endregion
     }
