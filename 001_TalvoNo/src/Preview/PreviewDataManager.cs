@@ -517,14 +517,14 @@ namespace TalvoNo.Preview
                             break;
                         }
 
-                        if (this.pngQueue.Count == 0)
-                        {
-                            this.pngCreationEvent.Reset();
-                            break;
-                        }
                         int pngIndex = 0;
                         lock (this.pngQueue)
                         {
+                            if (this.pngQueue.Count == 0)
+                            {
+                                this.pngCreationEvent.Reset();
+                                break;
+                            }
                             pngIndex = this.pngQueue[0];
                             this.pngQueue.RemoveAt(0);
                         }
@@ -532,7 +532,13 @@ namespace TalvoNo.Preview
                         // no work.
                         if (!this.finishedPngIndexList.Contains(pngIndex))
                         {
-                            this.createPng(pngIndex);
+                            try
+                            {
+                                this.createPng(pngIndex);
+                            }
+                            catch
+                            {
+                            }
                         }
                         Thread.Sleep(0);
                     }
@@ -647,9 +653,12 @@ namespace TalvoNo.Preview
             // Setting this flag makes a creation pass that is already running leave its page loop.
             // creationProc clears the flag again when the next pass starts.
             this.cancelCreateXps = true;
-            if (this.pngQueue.Count != 0)
+            lock (this.pngQueue)
             {
-                this.pngQueue.Clear();
+                if (this.pngQueue.Count != 0)
+                {
+                    this.pngQueue.Clear();
+                }
             }
             return this.beginCreatePreviewData(information, ratio, viewZoomRatio);
         }
@@ -1266,7 +1275,13 @@ namespace TalvoNo.Preview
                                 param = this.creationProcQueue.Dequeue();
                             }
                         }
-                        this.creationProc(param);
+                        try
+                        {
+                            this.creationProc(param);
+                        }
+                        catch
+                        {
+                        }
                         this.creationProcEvent.Reset();
                         Thread.Sleep(0);
                     }
@@ -1529,11 +1544,14 @@ namespace TalvoNo.Preview
                         int[] indexList = new int[0];
                         // Only the most recent update request is processed. Older index lists are
                         // discarded.
-                        do
+                        lock (this.updateImageTaskQueue)
                         {
-                            indexList = updateImageTaskQueue.Dequeue();
+                            do
+                            {
+                                indexList = updateImageTaskQueue.Dequeue();
+                            }
+                            while (updateImageTaskQueue.Count != 0);
                         }
-                        while (updateImageTaskQueue.Count != 0);
                         this.updatePreviewImage(indexList);
                         this.updateImageEvent.Reset();
                         Thread.Sleep(0);
@@ -1988,7 +2006,7 @@ namespace TalvoNo.Preview
             }
             // Pages that were not filled in this pass are removed. The other pages get the new
             // total.
-            this.totalPageCount = (int)Math.Ceiling((double)activePageElementList.Count / (double)columnWidth);
+            int proxyTotalPageCount = activePageElementList.Count;
             PageElement[] allPageElementist = pData.GetAllPages();
             foreach (PageElement element in allPageElementist)
             {
@@ -1998,7 +2016,7 @@ namespace TalvoNo.Preview
                 }
                 else
                 {
-                    element.TotalPageCount = this.totalPageCount;
+                    element.TotalPageCount = proxyTotalPageCount;
                 }
             }
             this.previewData = pData;
