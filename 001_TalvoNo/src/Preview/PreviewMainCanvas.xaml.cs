@@ -88,10 +88,9 @@ namespace TalvoNo.Preview
             {
                 return;
             }
-            Size size = new System.Windows.Size(logicalWindowSize.Width, logicalWindowSize.Height);
-            // Only setMainCanvasSize and a repaint follow here. The page areas are not rebuilt
-            // from this layout.
-            PageManager pageManager = new PageManager(contents.Length, this.zoomMode, size, isLandscape);
+            // The page areas are rebuilt from the current layout, then setMainCanvasSize and a
+            // repaint follow.
+            this.initializeView();
             this.setMainCanvasSize();
             this.InvalidateVisual();
         }
@@ -222,10 +221,15 @@ namespace TalvoNo.Preview
                         customPageData.PageElement = pages[index];
                         customPageData.PageElement.ScaleRatio = pageManager.PaperZoom;
                     }
+                    if (index < this.previewMarginList.Count)
+                    {
+                        this.previewMarginList[index].Margin = new Thickness(aPageData.PageArea.Left - 22, aPageData.PageArea.Top - 22, 0, 0);
+                        this.previewMarginList[index].PaperSize = new Size(aPageData.PageArea.Width + 1, aPageData.PageArea.Height + 2);
+                    }
                     index++;
                     // Adds at most one margin control per call. Controls that already exist are
-                    // not repositioned, so their count stays equal to the number of pages handled
-                    // so far.
+                    // repositioned above, and their count stays equal to the number of pages
+                    // handled so far.
                     AddMarginControl();
                 }
             }
