@@ -356,6 +356,8 @@ namespace TalvoNo.Preview
         /// <param name="e"></param>
         private void UserControl_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (!SizeChanging)
+                return;
             if (SizeChanging)
             {
                 // 画面上のサイズをポイント+１インチ基準で変換する
