@@ -63,8 +63,8 @@ namespace TalvoNo.Preview
                             this.dateTextBlock.FontSize,
                             new SolidColorBrush(Colors.Black));
 
-            // Unlike the title, this can go negative on a narrow page.
-            this.urlTextBlock.Width = this.hardMarginCanvas.ActualWidth - formatedDateText.Width -  10 * element.ScaleRatio;
+            // Like the title, a narrow page hides the text instead of throwing.
+            this.urlTextBlock.Width = Math.Max(0, this.hardMarginCanvas.ActualWidth - formatedDateText.Width -  10 * element.ScaleRatio);
         }
 
         private void owner_Initialized(object sender, EventArgs e)
@@ -88,11 +88,11 @@ namespace TalvoNo.Preview
             {
                 // Height in device independent units of the header or footer row when printing is
                 // on.
-                return 20;
+                return 20.0;
             }
             else
             {
-                return 0;
+                return 0.0;
             }
             
         }
