@@ -129,10 +129,12 @@ namespace TalvoNo.Utility
             {
                 _ButtonIcon = value;
                 this.imageIcon.Source = value;
-                // Reads the size straight from the new source, so assigning null throws here
-                // rather than clearing the icon.
-                this.imageIcon.Width = this.imageIcon.Source.Width;
-                this.imageIcon.Height = this.imageIcon.Source.Height;
+                // Reads the size straight from the new source when one is given.
+                if (this.imageIcon.Source != null)
+                {
+                    this.imageIcon.Width = this.imageIcon.Source.Width;
+                    this.imageIcon.Height = this.imageIcon.Source.Height;
+                }
             }
         }
 
