@@ -567,9 +567,11 @@ namespace TalvoNo.Utility
         private static void OnPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             GlyphDropDownButton ctrl = (GlyphDropDownButton)obj;
-            // Shows the checked look when checked; when unchecked it passes false and so draws the
-            // full pushed look, not the normal one.
-            ctrl.ChangeStatePush(ctrl.IsChecked);
+            // Shows the checked look when checked; when unchecked it draws the normal look.
+            if (ctrl.IsChecked)
+                ctrl.ChangeStatePush(true);
+            else
+                ctrl.ChangeStateNormal();
         }
         #endregion
 
