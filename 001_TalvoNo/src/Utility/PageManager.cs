@@ -29,10 +29,10 @@ namespace TalvoNo.Utility
 				this.viewZoomMode = value;
 				this.SetPageZoom();
 				// SetPageZoom runs first so the layout uses the new zoom. The event name
-				// "ZoomMode" does not match the property name ViewZoomMode, so bindings to
-				// ViewZoomMode are not told of the change.
+				// matches the property name ViewZoomMode, so bindings to
+				// ViewZoomMode are told of the change.
 				this.UpdatePageData( pageList.Count );
-				this.OnPropertyChanged( "ZoomMode" );
+				this.OnPropertyChanged( "ViewZoomMode" );
 			}
 		}
 		#endregion
