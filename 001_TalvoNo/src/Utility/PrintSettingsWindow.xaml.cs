@@ -461,14 +461,14 @@ namespace TalvoNo.Utility
 				int num = 0;
 				foreach (InputBinInformation i in inputList)
 				{
+					if (i.IsConstrained) continue;
 					// Strips any namespace prefix up to ':' and matches by substring. A name with
 					// no ':' is used whole, since IndexOf returns -1 and 0 characters are removed.
 					string asd = i.Name.Remove(0, i.Name.IndexOf(':') + 1);
 					if (defBinInputObj.Contains(asd))
 					{
 						ticketManager.InputBinName = asd;
-						// num counts every tray, including constrained ones, so this index can be
-						// off from the combo's. An index past the end of the combo throws.
+						// num counts only the trays the combo offers, so it is the combo's index.
 						this.cmbPaperFeed.SelectedIndex = num;
 						break;
 					}
@@ -506,13 +506,13 @@ namespace TalvoNo.Utility
 			if (cmbPaperSize.SelectedIndex == -1)
 			{
 				// Same prefix-stripping fallback for paper size. If nothing matches, no size is
-				// selected, and SetOldPaperData and IsChangedPaper then dereference a null
-				// SelectedItem.
+				// selected, and SetOldPaperData and IsChangedPaper read an empty name.
 				string defBinPageSizeObj = printQueue.CurrentJobSettings.CurrentPrintTicket.PageMediaSize.PageMediaSizeName.ToString();
 				int num = 0;
 
 				foreach (MediaSizeInformation i in sizeList)
 				{
+					if (i.IsConstrained) continue;
 					string asd = i.Name.Remove(0, i.Name.IndexOf(':') + 1);
 					if (defBinPageSizeObj.Contains(asd))
 					{
@@ -1149,8 +1149,8 @@ namespace TalvoNo.Utility
         private void SetOldPaperData()
         {
             // Runs at the end of initLoad, after setControlPrinterInfo has filled the combo and
-            // radio buttons. A null SelectedItem or IsChecked at this point would throw.
-            this.oldMediaName = this.cmbPaperSize.SelectedItem.ToString();
+            // radio buttons. A null SelectedItem is stored as an empty name.
+            this.oldMediaName = Convert.ToString(this.cmbPaperSize.SelectedItem);
             // IsChecked is never null here, because setControlPrinterInfo always checks one of the
             // two radio buttons.
             this.oldLandscape = (bool)this.radPrintHorizon.IsChecked;
@@ -1188,7 +1188,7 @@ namespace TalvoNo.Utility
 		private bool IsChangedPaper(PrinterInformation oldPrinterInfo)
 		{
 			//用紙サイズが変更されている場合
-			if (this.oldMediaName != this.cmbPaperSize.SelectedItem.ToString())
+			if (this.oldMediaName != Convert.ToString(this.cmbPaperSize.SelectedItem))
 			{
 				return true;
 			}
