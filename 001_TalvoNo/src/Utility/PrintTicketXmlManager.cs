@@ -121,6 +121,7 @@ namespace TalvoNo.Utility
             this.inputBinName = string.Empty;
             this.mediaPaperName = string.Empty;
             this.imageOptimize = null;
+            this.longJobBind = (ticket.Duplexing == System.Printing.Duplexing.TwoSidedLongEdge);
             //
 			//プリンタドライバ独自に拡張したプリントチケット属性を解析するため
             //xmlに変換
@@ -759,8 +760,8 @@ namespace TalvoNo.Utility
 
             if (this.duplex == true)
             {
-                // The binding edge picks long-edge or short-edge duplex. longJobBind defaults to
-                // false, meaning short edge, when no binding option was found.
+                // The binding edge picks long-edge or short-edge duplex. When no binding option was
+                // found, longJobBind follows the duplex edge of the original ticket.
                 if (this.longJobBind == true)
                 {
                     this.ticket.Duplexing = System.Printing.Duplexing.TwoSidedLongEdge;
