@@ -101,7 +101,7 @@ namespace TalvoNo.Utility
             bool flag = false;
             foreach (PrintQueue pq in printerQueueList)
             {
-                if (pq.Name == queue.FullName)
+                if (pq.FullName == queue.FullName)
                 {
                     flag = true;
                     break;
@@ -301,7 +301,7 @@ namespace TalvoNo.Utility
         {
             for (int i = 0; i < printerQueueList.Count; i++)
             {
-                if (printerQueueList[i].Name == printerName)
+                if (printerQueueList[i].FullName == printerName)
                 {
                     printerQueueList[i].UserPrintTicket = ticket;
                     break;
