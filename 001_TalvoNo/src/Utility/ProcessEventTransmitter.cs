@@ -49,9 +49,12 @@ namespace TalvoNo.Utility
 			// Binds the ProcessCommunicationData type to the destination URL, so later new
 			// ProcessCommunicationData() calls in this AppDomain create a remote proxy and not a
 			// local object.
-			RemotingConfiguration.RegisterWellKnownClientType(
+			if ( null == RemotingConfiguration.IsWellKnownClientType( typeof( ProcessCommunicationData ) ) )
+			{
+				RemotingConfiguration.RegisterWellKnownClientType(
 												typeof( ProcessCommunicationData ),
 												connectionName ) ;
+			}
 		}
 
 		/// <summary>
