@@ -64,9 +64,8 @@ namespace TalvoNo.Utility
             this.isUIThread = isUIThread;
             InitializeComponent();
 
-            // Only Progress shows the Cancel button; Timer hides it too, so it behaves like
-            // TimerNoCancel.
-            if (type == ProgressType.ProgressNoCancel || type == ProgressType.TimerNoCancel || type == ProgressType.Timer)
+            // Progress and Timer show the Cancel button; the NoCancel types hide it.
+            if (type == ProgressType.ProgressNoCancel || type == ProgressType.TimerNoCancel)
             {
                 this.btnCancel.Visibility = Visibility.Collapsed;
             }
