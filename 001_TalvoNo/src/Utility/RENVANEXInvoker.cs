@@ -47,12 +47,15 @@ namespace TalvoNo.Utility
             if (dispatcher != null)
             {
                 // Called with no dispatcher, the delegate is silently dropped.
-                DispatcherOperation operation = dispatcher.BeginInvoke(dele, priority, new object[] { });
-                operation.Completed += new EventHandler(operation_Completed);
-                operation.Aborted += new EventHandler(operation_Aborted);
-                // The handlers are attached before the operation is added to the list, and each
-                // one removes it from the list once it finishes or is aborted.
-                beginInvokeOperationList.Add(operation);
+                lock (beginInvokeOperationList)
+                {
+                    DispatcherOperation operation = dispatcher.BeginInvoke(dele, priority, new object[] { });
+                    operation.Completed += new EventHandler(operation_Completed);
+                    operation.Aborted += new EventHandler(operation_Aborted);
+                    // The handlers are attached before the operation is added to the list, and each
+                    // one removes it from the list once it finishes or is aborted.
+                    beginInvokeOperationList.Add(operation);
+                }
             }
         }
         /// <summary>
@@ -66,10 +69,13 @@ namespace TalvoNo.Utility
         {
             if (dispatcher != null)
             {
-                DispatcherOperation operation = dispatcher.BeginInvoke(dele, priority, new object[] { param });
-                operation.Completed += new EventHandler(operation_Completed);
-                operation.Aborted += new EventHandler(operation_Aborted);
-                beginInvokeOperationList.Add(operation);
+                lock (beginInvokeOperationList)
+                {
+                    DispatcherOperation operation = dispatcher.BeginInvoke(dele, priority, new object[] { param });
+                    operation.Completed += new EventHandler(operation_Completed);
+                    operation.Aborted += new EventHandler(operation_Aborted);
+                    beginInvokeOperationList.Add(operation);
+                }
             }
         }
         private static void removeOperationFromList(DispatcherOperation operation)
@@ -78,7 +84,10 @@ namespace TalvoNo.Utility
             // added and are really removed.
             operation.Aborted -= new EventHandler(operation_Aborted);
             operation.Completed -= new EventHandler(operation_Completed);
-            beginInvokeOperationList.Remove(operation);
+            lock (beginInvokeOperationList)
+            {
+                beginInvokeOperationList.Remove(operation);
+            }
         }
 
         private static void operation_Aborted(object sender, EventArgs e)
@@ -122,9 +131,12 @@ namespace TalvoNo.Utility
         /// <returns></returns>
         public static object Invoke(Delegate dele, object arg)
         {
-            // Unlike the other overloads there is no null check here, so a call before Startup or
-            // after Shutdown throws.
-            return dispatcher.Invoke(dele, DispatcherPriority.Normal, new object[] { arg });
+            // Like the other overloads, a call before Startup or after Shutdown returns null.
+            if (dispatcher != null)
+            {
+                return dispatcher.Invoke(dele, DispatcherPriority.Normal, new object[] { arg });
+            }
+            return null;
         }
 
         /// <summary>
@@ -137,7 +149,12 @@ namespace TalvoNo.Utility
             dispatcher = null;
             // The list is copied because Abort raises Aborted, which removes items from the list
             // during the loop.
-            foreach (var operation in beginInvokeOperationList.ToList())
+            List<DispatcherOperation> pending;
+            lock (beginInvokeOperationList)
+            {
+                pending = beginInvokeOperationList.ToList();
+            }
+            foreach (var operation in pending)
             {
                 operation.Abort();
             }
