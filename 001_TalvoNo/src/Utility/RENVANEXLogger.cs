@@ -154,8 +154,7 @@ namespace TalvoNo.Utility
         /// <param name="message">ログメッセージ</param>
         public static bool Logging(LogLevel level, string message)
         {
-            // Returns false when no log was written, true otherwise even if the write itself
-            // failed.
+            // Returns false when no log was written or the write failed, true otherwise.
             if (!isInitialized || !shouldLogging)
                 return false;
 
@@ -166,6 +165,7 @@ namespace TalvoNo.Utility
 
             lock (fileLock)
             {
+                bool rotating = false;
                 // ファイル書き込み実行
                 try
                 {
@@ -180,6 +180,7 @@ namespace TalvoNo.Utility
                     if (fileInfo.Exists && fileInfo.Length >= maximumFileSize)
                     {
                         // もしストリームの使用ファイル情報とNEWPログファイルが存在するなら
+                        rotating = true;
                         destroyStream();
 
                         // NEWPログファイルの退避を行い、新規にNEWPログファイルを生成して引き続きロギングする
@@ -187,11 +188,22 @@ namespace TalvoNo.Utility
 
                         // The timestamp uses "hh", a 12-hour clock, so a rotation at 1 pm and 1 am
                         // the same day gives the same name and the move would throw; any exception
-                        // here is swallowed.
+                        // here makes Logging return false after the log file is reopened.
                         createStream();
                     }
                 }
-                catch { }
+                catch
+                {
+                    if (rotating && writer == null)
+                    {
+                        try
+                        {
+                            createStream();
+                        }
+                        catch { }
+                    }
+                    return false;
+                }
             }
             return true;
         }
