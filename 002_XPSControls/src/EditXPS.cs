@@ -1274,6 +1274,10 @@ namespace XPSControls
             }
             catch (Exception)
             {
+                reader.Close();
+                pkg.Close();
+                doc.Close();
+                throw;
             }                
             reader.Close();
 
@@ -1878,6 +1882,7 @@ namespace XPSControls
                         {
                             if (ret.Left > x)
                             {
+                                ret.Width = ret.Right - x;
                                 ret.X = x;
                             }
                             else if (ret.Right < x)
@@ -1887,6 +1892,7 @@ namespace XPSControls
 
                             if (ret.Top > y)
                             {
+                                ret.Height = ret.Bottom - y;
                                 ret.Y = y;
                             }
                             else if (ret.Bottom < y)
@@ -2015,6 +2021,7 @@ namespace XPSControls
                                 double dBuff2 = Convert.ToDouble(tmp2[1], _provider);
                                 if (rec.Left > dBuff)
                                 {
+                                    rec.Width = rec.Right - dBuff;
                                     rec.X = dBuff;
                                 }
                                 else if (rec.Right < dBuff)
@@ -2024,6 +2031,7 @@ namespace XPSControls
 
                                 if (rec.Top > dBuff2)
                                 {
+                                    rec.Height = rec.Bottom - dBuff2;
                                     rec.Y = dBuff2;
                                 }
                                 else if (rec.Bottom < dBuff2)
@@ -2309,10 +2317,13 @@ namespace XPSControls
 
 
             int iCount = 0;
+            int iSkipDepth = -1;
             while (reader.Read())
             { 
                 bool bIsEmpty = reader.IsEmptyElement;
                 bool bDelete = false;
+                if (iSkipDepth >= 0 && reader.Depth > iSkipDepth)
+                    continue;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
@@ -2333,6 +2344,10 @@ namespace XPSControls
                             if(!bDelete || iCount == 1)
                             {
                                 xmlWriter.WriteStartElement(reader.Name, reader.NamespaceURI);
+                            }
+                            else if (!bIsEmpty)
+                            {
+                                iSkipDepth = reader.Depth;
                             }
                         
                         }
@@ -2368,6 +2383,8 @@ namespace XPSControls
                         // Closing tags of PageContent elements after the first are dropped to
                         // match their skipped start tags.
                         bDelete = reader.Name.Equals("PageContent");
+                        if (reader.Depth == iSkipDepth)
+                            iSkipDepth = -1;
 
                         if (!bDelete || iCount == 1)
                         {
