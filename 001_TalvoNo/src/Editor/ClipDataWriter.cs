@@ -117,12 +117,14 @@ namespace TalvoNo.Editor {
         }
 
         /// <summary>
-        /// This assumes the clips root exists. If it is missing, OpenSubKey returns null and
-        /// GetSubKeyNames throws.
+        /// It returns 0 if the clips root key is missing.
         /// </summary>
         public static int GetRegClipCount() {
             RegistryKey registryRecentFolders = Registry.CurrentUser.OpenSubKey(
                                                                     GetRegKeyClips());
+            if (registryRecentFolders == null)
+                return 0;
+
             string[] subKeyNames = registryRecentFolders.GetSubKeyNames();
             registryRecentFolders.Close();
 
