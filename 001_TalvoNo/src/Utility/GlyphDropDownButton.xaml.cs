@@ -624,9 +624,12 @@ namespace TalvoNo.Utility
             set {
                 this._ButtonIcon = value;
                 this.imageIcon.Source = value;
-                // A null value throws here, because Width is read from the source.
-                imageIcon.Width = this.imageIcon.Source.Width;
-                imageIcon.Height = this.imageIcon.Source.Height;
+                // Width is read from the source when one is given.
+                if (this.imageIcon.Source != null)
+                {
+                    imageIcon.Width = this.imageIcon.Source.Width;
+                    imageIcon.Height = this.imageIcon.Source.Height;
+                }
             }
         }
 

@@ -72,9 +72,12 @@ namespace TalvoNo.Utility
 			{
 				_ButtonIcon = value;	
 				imageIcon.Source = value;
-				// Image sizes itself to the source; a null source throws here.
-				this.imageIcon.Width = imageIcon.Source.Width;
-				this.imageIcon.Height = imageIcon.Source.Height;
+				// Image sizes itself to the source when one is given.
+				if (imageIcon.Source != null)
+				{
+					this.imageIcon.Width = imageIcon.Source.Width;
+					this.imageIcon.Height = imageIcon.Source.Height;
+				}
 			}
 		}
 
