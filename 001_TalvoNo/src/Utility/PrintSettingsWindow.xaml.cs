@@ -457,17 +457,17 @@ namespace TalvoNo.Utility
 			{
 				// Fallback when the ticket's tray is not offered: it uses the queue's current job
 				// ticket.
-				string defBinInputObj = printQueue.CurrentJobSettings.CurrentPrintTicket.InputBin.ToString();
+				string defaultBinName = printQueue.CurrentJobSettings.CurrentPrintTicket.InputBin.ToString();
 				int num = 0;
 				foreach (InputBinInformation i in inputList)
 				{
 					if (i.IsConstrained) continue;
 					// Strips any namespace prefix up to ':' and matches by substring. A name with
 					// no ':' is used whole, since IndexOf returns -1 and 0 characters are removed.
-					string asd = i.Name.Remove(0, i.Name.IndexOf(':') + 1);
-					if (defBinInputObj.Contains(asd))
+					string binName = i.Name.Remove(0, i.Name.IndexOf(':') + 1);
+					if (defaultBinName.Contains(binName))
 					{
-						ticketManager.InputBinName = asd;
+						ticketManager.InputBinName = binName;
 						// num counts only the trays the combo offers, so it is the combo's index.
 						this.cmbPaperFeed.SelectedIndex = num;
 						break;
@@ -507,14 +507,14 @@ namespace TalvoNo.Utility
 			{
 				// Same prefix-stripping fallback for paper size. If nothing matches, no size is
 				// selected, and SetOldPaperData and IsChangedPaper read an empty name.
-				string defBinPageSizeObj = printQueue.CurrentJobSettings.CurrentPrintTicket.PageMediaSize.PageMediaSizeName.ToString();
+				string defaultSizeName = printQueue.CurrentJobSettings.CurrentPrintTicket.PageMediaSize.PageMediaSizeName.ToString();
 				int num = 0;
 
 				foreach (MediaSizeInformation i in sizeList)
 				{
 					if (i.IsConstrained) continue;
-					string asd = i.Name.Remove(0, i.Name.IndexOf(':') + 1);
-					if (defBinPageSizeObj.Contains(asd))
+					string sizeName = i.Name.Remove(0, i.Name.IndexOf(':') + 1);
+					if (defaultSizeName.Contains(sizeName))
 					{
 						ticketManager.MediaPaperName = i.Name;
 						this.cmbPaperSize.SelectedIndex = num;
