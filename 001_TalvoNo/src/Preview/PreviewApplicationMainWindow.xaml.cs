@@ -468,11 +468,11 @@ namespace TalvoNo.Preview
             // edge is not flush with the viewport. Negative offsets are skipped.
             Point pagePos = canvasMain.GetPagePosition(page);
 
-            double bubby = pagePos.Y - canvasMain.PaperMargin + 10;
+            double scrollOffset = pagePos.Y - canvasMain.PaperMargin + 10;
 
-            if (bubby >= 0)
+            if (scrollOffset >= 0)
             {
-                this.viewerBase.ScrollToVerticalOffset(bubby);
+                this.viewerBase.ScrollToVerticalOffset(scrollOffset);
             }
         }
 
@@ -1472,7 +1472,7 @@ namespace TalvoNo.Preview
                     paperSize.Height - margin.Top - margin.Bottom);
 
             // 二段モード開始
-            double bubyHeight = this.previewDataManager.BaseXpsSize.Height;
+            double printHeight = this.previewDataManager.BaseXpsSize.Height;
             if (this.printerConfig.PrinterInfo.PrintColumn == 1)
             {
                 if (this.previewDataManager.BaseXpsSize.Width > maxrect.Width)
@@ -1480,7 +1480,7 @@ namespace TalvoNo.Preview
                     // With one column and a base page wider than the printable width, the height
                     // is scaled down by the same factor as the width. For example, a base of
                     // 1000x1400 into a width of 700 gives 1400 / (1000/700) = 980.
-                    bubyHeight = this.previewDataManager.BaseXpsSize.Height / (this.previewDataManager.BaseXpsSize.Width / maxrect.Width);
+                    printHeight = this.previewDataManager.BaseXpsSize.Height / (this.previewDataManager.BaseXpsSize.Width / maxrect.Width);
                 }
             }
             else
@@ -1501,7 +1501,7 @@ namespace TalvoNo.Preview
                 // 1.
                 if (maxrect.Width > aSize.Width)
                 {
-                    dDifferenceMag = (double)aSize.Width / maxrect.Width;
+                    dDifferenceMag = aSize.Width / maxrect.Width;
                 }
                 // The ratio of printable width to base page width is floored to two decimals, then
                 // multiplied by the shrink factor from above. For example, a base width of 800 and
@@ -1510,19 +1510,18 @@ namespace TalvoNo.Preview
                 double zoomMag = Math.Floor(maxrect.Width / aSize.Width * 100) / 100 * dDifferenceMag;
                 // Each column gets an equal share of the scaled width, after the inter-column
                 // allowance is removed.
-                double dOneWidth = (aSize.Width * zoomMag - sabun) / (double)iCol; // 1枚分の横幅*倍率を求める
+                double dOneWidth = (aSize.Width * zoomMag - sabun) / iCol; // 1枚分の横幅*倍率を求める
                 // The column scale is rounded to two decimals before it is applied to the height.
                 double dKlMag = Math.Round(dOneWidth / aSize.Width, 2); //倍率を求める
                 // The scaled page height is divided by the column count because the content is
                 // split across that many columns on one sheet.
-                double dWidth = (aSize.Height * dKlMag) / (double)iCol; // 印刷高さ
-                bubyHeight = dWidth;
+                printHeight = (aSize.Height * dKlMag) / iCol; // 印刷高さ
                 //=====================================================//
             }
 
             // Both heights are truncated to int before comparing, so a difference of less than one
             // unit never switches the view to two pages.
-            if ((int)bubyHeight <= (int)maxrect.Height)
+            if ((int)printHeight <= (int)maxrect.Height)
             {
                 this.toolbar.ViewZoomMode = PageViewZoomMode.PageWhole;
             }
