@@ -151,8 +151,8 @@ namespace TalvoNo.Utility
             m.Top = (int)UnitConverter.PixelToOnePercentOfInch(capabilities.PageImageableArea.OriginHeight, xDpi);
             // Right margin is media width minus imageable width minus left origin; for example 816
             // - 784 - 16 = 16 units on the right.
-            m.Right = (int)UnitConverter.PixelToOnePercentOfInch(((double)capabilities.OrientedPageMediaWidth.Value - capabilities.PageImageableArea.ExtentWidth) - capabilities.PageImageableArea.OriginWidth, xDpi);
-            m.Bottom = (int)UnitConverter.PixelToOnePercentOfInch(((double)capabilities.OrientedPageMediaHeight.Value - capabilities.PageImageableArea.ExtentHeight) - capabilities.PageImageableArea.OriginHeight, xDpi);
+            m.Right = (int)UnitConverter.PixelToOnePercentOfInch((capabilities.OrientedPageMediaWidth.Value - capabilities.PageImageableArea.ExtentWidth) - capabilities.PageImageableArea.OriginWidth, xDpi);
+            m.Bottom = (int)UnitConverter.PixelToOnePercentOfInch((capabilities.OrientedPageMediaHeight.Value - capabilities.PageImageableArea.ExtentHeight) - capabilities.PageImageableArea.OriginHeight, xDpi);
             System.Drawing.Printing.Margins m2 = GetHardMargin2(conf.PrinterInfo);
 
             // Each side keeps whichever reading is larger, so a driver reporting 0 in one source
@@ -206,23 +206,23 @@ namespace TalvoNo.Utility
             }
 
             //プリンタの用紙幅
-            int hardWidth = document.DefaultPageSettings.PaperSize.Width;
+            int paperWidth = document.DefaultPageSettings.PaperSize.Width;
             //プリンタの用紙高さ
-            int hardHeight = document.DefaultPageSettings.PaperSize.Height;
+            int paperHeight = document.DefaultPageSettings.PaperSize.Height;
             //プリンタの用紙に描画できる範囲の幅
-            int widthAreaWidth = (int)document.DefaultPageSettings.PrintableArea.Width;
+            int printableWidth = (int)document.DefaultPageSettings.PrintableArea.Width;
             //プリンタの用紙に描画できる範囲の高さ
-            int heightAreaWidth = (int)(document.DefaultPageSettings.PrintableArea.Height);
+            int printableHeight = (int)(document.DefaultPageSettings.PrintableArea.Height);
             //返却値を作成
             System.Drawing.Printing.Margins m = new System.Drawing.Printing.Margins();
             //左の強制マージン
             m.Left = (int)document.DefaultPageSettings.PrintableArea.Left;
             //右の強制マージン
-            m.Right = (int)(hardWidth - widthAreaWidth - document.DefaultPageSettings.PrintableArea.Left);
+            m.Right = (int)(paperWidth - printableWidth - document.DefaultPageSettings.PrintableArea.Left);
             //上の強制マージン
             m.Top = (int)(document.DefaultPageSettings.PrintableArea.Top);
             //下の強制マージン
-            m.Bottom = (int)(hardHeight - heightAreaWidth - document.DefaultPageSettings.PrintableArea.Top);
+            m.Bottom = (int)(paperHeight - printableHeight - document.DefaultPageSettings.PrintableArea.Top);
 
             return m;
         }
@@ -882,7 +882,7 @@ namespace TalvoNo.Utility
                 page_height = ticket.PageMediaSize.Width.Value / 96d * 25.4;
             }
 
-            Size pageSize = new Size((double)page_width, (double)page_height);
+            Size pageSize = new Size(page_width, page_height);
             FileStream outFstream = new FileStream(pdfPath, FileMode.Create);
             List<int> offsetList = new List<int>();
             StringBuilder strBuilder = new StringBuilder();
@@ -906,8 +906,8 @@ namespace TalvoNo.Utility
             }
             strBuilder.Append("] \n" + ">> \n" + "endobj\n");
 
-            string objText = string.Empty;
-            string debugStr = string.Empty;
+            string pdfFormat = string.Empty;
+            string pdfText = string.Empty;
             int offsetSum = 0;
             for (int i = 0; i < pathList.Count; i++)
             {
@@ -925,37 +925,37 @@ namespace TalvoNo.Utility
                 bi.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                 bi.CacheOption = BitmapCacheOption.OnLoad;
                 bi.EndInit();
-                FileStream g_output_stream = new FileStream(pathList[i], FileMode.Open, FileAccess.Read);
+                FileStream imageStream = new FileStream(pathList[i], FileMode.Open, FileAccess.Read);
 
                 //以下バイトストリーム出力部
                 //{0}オブジェクト番号　{1}横幅（ピクセル） {2}縦幅（ピクセル)
-                objText = "{0} 0 obj\n" + "<< /Type /XObject /Subtype /Image /Width {1} /Height {2} \n";
-                debugStr = string.Format(objText, 4 + 4 * i, bi.PixelWidth, bi.PixelHeight);
-                strBuilder.Append(debugStr);
+                pdfFormat = "{0} 0 obj\n" + "<< /Type /XObject /Subtype /Image /Width {1} /Height {2} \n";
+                pdfText = string.Format(pdfFormat, 4 + 4 * i, bi.PixelWidth, bi.PixelHeight);
+                strBuilder.Append(pdfText);
 
                 //{0}ストリームのByte列長
-                objText = "/BitsPerComponent 8 /ColorSpace /DeviceRGB \n" + "/Filter /DCTDecode /Length {0} >> \nstream\n";
+                pdfFormat = "/BitsPerComponent 8 /ColorSpace /DeviceRGB \n" + "/Filter /DCTDecode /Length {0} >> \nstream\n";
                 // Length is the JPEG file size in bytes, since the JPEG is stored as-is under
                 // DCTDecode.
-                debugStr = string.Format(objText, g_output_stream.Length);
-                strBuilder.Append(debugStr);
+                pdfText = string.Format(pdfFormat, imageStream.Length);
+                strBuilder.Append(pdfText);
 
-                byte[] readBuffer = new byte[g_output_stream.Length];
+                byte[] readBuffer = new byte[imageStream.Length];
                 int readLength = 1024;
                 int pos = 0;
                 do
                 {
                     // The last chunk is shortened to the remaining bytes, so the loop ends exactly
                     // at the file length; short reads are not checked.
-                    if (pos + readLength > g_output_stream.Length)
+                    if (pos + readLength > imageStream.Length)
                     {
                         //残ったバイトのみ取得
-                        readLength = (int)(g_output_stream.Length - pos);
+                        readLength = (int)(imageStream.Length - pos);
                     }
 
-                    g_output_stream.Read(readBuffer, pos, readLength);
+                    imageStream.Read(readBuffer, pos, readLength);
                     pos += readLength;
-                } while (g_output_stream.Length > pos);
+                } while (imageStream.Length > pos);
 
                 try
                 {
@@ -966,8 +966,8 @@ namespace TalvoNo.Utility
                 }
                 catch
                 {
-                    g_output_stream.Close();
-                    g_output_stream.Dispose();
+                    imageStream.Close();
+                    imageStream.Dispose();
                     outFstream.Close();
                     outFstream.Dispose();
                     File.Delete(pdfPath);
@@ -986,82 +986,82 @@ namespace TalvoNo.Utility
                 // The page object offset is taken after the endstream text, which still belongs to
                 // the image object.
                 offsetList.Add(strBuilder.Length + offsetSum);
-                objText = "{0} 0 obj\n<<\n" + "/Type /Page\n" +
+                pdfFormat = "{0} 0 obj\n<<\n" + "/Type /Page\n" +
                     "/MediaBox [ {1} {2} {3} {4} ]\n" +
                     "/Parent 3 0 R\n";
-                debugStr = string.Format(
-                    objText,
+                pdfText = string.Format(
+                    pdfFormat,
                      5 + 4 * i,
                      0,
                      0,
                      (int)(pageSize.Width * 72 / 25.4),
                      (int)(pageSize.Height * 72 / 25.4));
-                strBuilder.Append(debugStr);
+                strBuilder.Append(pdfText);
 
-                objText = "/Resources << /XObject <</Obj{0} {1} 0 R >> /ProcSet [ /PDF /Text /ImageB /ImageC /ImageI ] >> \n";
-                debugStr = string.Format(objText, 4 + 4 * i, 4 + 4 * i);
-                strBuilder.Append(debugStr);
+                pdfFormat = "/Resources << /XObject <</Obj{0} {1} 0 R >> /ProcSet [ /PDF /Text /ImageB /ImageC /ImageI ] >> \n";
+                pdfText = string.Format(pdfFormat, 4 + 4 * i, 4 + 4 * i);
+                strBuilder.Append(pdfText);
 
-                objText = "/Contents [ {0} 0 R {1} 0 R ]\n>> \nendobj\n";
-                debugStr = string.Format(objText, 6 + 4 * i, 7 + 4 * i);
-                strBuilder.Append(debugStr);
+                pdfFormat = "/Contents [ {0} 0 R {1} 0 R ]\n>> \nendobj\n";
+                pdfText = string.Format(pdfFormat, 6 + 4 * i, 7 + 4 * i);
+                strBuilder.Append(pdfText);
 
                 offsetList.Add(strBuilder.Length + offsetSum);
 
-                objText = "{0} 0 obj\n<< /Length {1} >> \nstream \n{2}\nendstream\nendobj\n";
+                pdfFormat = "{0} 0 obj\n<< /Length {1} >> \nstream \n{2}\nendstream\nendobj\n";
                 // The length covers the text exactly, because everything here is single-byte
                 // ASCII.
                 string c1 = "% SELNEVEL_PFINF_TYPE0_TEXTOFF \n ";
-                debugStr = string.Format(objText, 6 + 4 * i, c1.Length, c1);
-                strBuilder.Append(debugStr);
+                pdfText = string.Format(pdfFormat, 6 + 4 * i, c1.Length, c1);
+                strBuilder.Append(pdfText);
 
                 offsetList.Add(strBuilder.Length + offsetSum);
 
                 // Scales the unit image to the full page in points, so it fills the MediaBox.
-                objText = "q\n 1 0 0 1 {0} {1} cm \n {2} 0 0 {3} 0 0 cm \n/Obj{4} Do \nQ \n ";
-                debugStr = string.Format(objText,
+                pdfFormat = "q\n 1 0 0 1 {0} {1} cm \n {2} 0 0 {3} 0 0 cm \n/Obj{4} Do \nQ \n ";
+                pdfText = string.Format(pdfFormat,
                     0,
                     0,
                     (int)(pageSize.Width * 72 / 25.4),
                     (int)(pageSize.Height * 72 / 25.4),
                     4 + 4 * i);
 
-                objText = "{0} 0 obj\n<< /Length {1} >> \nstream \n{2}\nendstream\nendobj\n";
-                string c2 = debugStr;
-                debugStr = string.Format(objText, 7 + 4 * i, c2.Length, c2);
-                strBuilder.Append(debugStr);
+                pdfFormat = "{0} 0 obj\n<< /Length {1} >> \nstream \n{2}\nendstream\nendobj\n";
+                string c2 = pdfText;
+                pdfText = string.Format(pdfFormat, 7 + 4 * i, c2.Length, c2);
+                strBuilder.Append(pdfText);
 
-                g_output_stream.Close();
-                g_output_stream.Dispose();
+                imageStream.Close();
+                imageStream.Dispose();
             }
 
 
             // The xref table starts at this offset, which startxref reports.
             offsetSum += strBuilder.Length;
 
-            objText = "xref\n0 {0} \r";
+            pdfFormat = "xref\n0 {0} \r";
             // Size is the object count plus one for the free entry 0.
-            debugStr = string.Format(objText, offsetList.Count + 1);
-            strBuilder.Append(debugStr);
+            pdfText = string.Format(pdfFormat, offsetList.Count + 1);
+            strBuilder.Append(pdfText);
 
             // Each xref entry is 20 bytes: ten digits, space, five digits, space, type and a
             // one-character end of line plus the space before it.
             strBuilder.Append("0000000000 65535 f \r");
             for (int i = 0; i < offsetList.Count; i++)
             {
-                objText = "{0:D10} 00000 n \r";
-                debugStr = string.Format(objText, offsetList[i]);
-                strBuilder.Append(debugStr);
+                pdfFormat = "{0:D10} 00000 n \r";
+                pdfText = string.Format(pdfFormat, offsetList[i]);
+                strBuilder.Append(pdfText);
             }
 
-            objText = "trailer\n<<\n/Size {0} \n/Root 1 0 R \n/Info 2 0 R \n>>\n";
-            debugStr = string.Format(objText, offsetList.Count + 1);
+            pdfFormat = "trailer\n<<\n/Size {0} \n/Root 1 0 R \n/Info 2 0 R \n>>\n";
+            pdfText = string.Format(pdfFormat, offsetList.Count + 1);
 
-            strBuilder.Append(debugStr);
+            strBuilder.Append(pdfText);
 
-            objText = "startxref\n{0}\n";
-            debugStr = string.Format(objText, offsetSum);
-            strBuilder.Append(debugStr);
+            pdfFormat = "startxref\n{0}\n";
+            pdfText = string.Format(pdfFormat, offsetSum);
+            strBuilder.Append(pdfText);
 
             strBuilder.Append("%%EOF\n");
 
