@@ -415,10 +415,10 @@ namespace TalvoNo.Editor
             double magni = 1.0;
             // Caps the longer side at 1600 px while keeping the aspect ratio. E.g. 3200x1200 gives
             // magni 0.5 and a result of 1600x600.
-            if (w > 1600)
+            if (w > ImageMaxInfo.maxImageWidth)
             {
-                magni = 1600 / w;
-                if ((h * magni) > 1600)
+                magni = ImageMaxInfo.maxImageWidth / w;
+                if ((h * magni) > ImageMaxInfo.maxImageHeight)
                 {
                     MessageBoxEx.ShowMessage(Properties.Resources.messageImageSizeOver2, Properties.Resources.messageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                     return null;
@@ -426,10 +426,10 @@ namespace TalvoNo.Editor
             }
             // The height is tested after the width scaling, so an image already fitted by the
             // width branch skips this branch.
-            if ((h * magni) > 1600)
+            if ((h * magni) > ImageMaxInfo.maxImageHeight)
             {
-                magni = 1600 / h;
-                if ((w * magni) > 1600)
+                magni = ImageMaxInfo.maxImageHeight / h;
+                if ((w * magni) > ImageMaxInfo.maxImageWidth)
                 {
                     MessageBoxEx.ShowMessage(Properties.Resources.messageImageSizeOver2, Properties.Resources.messageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                     return null;

@@ -391,11 +391,11 @@ namespace TalvoNo.Editor
 					else
 					{
 						// 最小サイズチェック
-						if (rightbottom.X - lefttop.X < 30)
+						if (rightbottom.X - lefttop.X < ClipMinMaxInfo.minTextWidth)
 						{
 							// Text may not shrink below 30 units on a side; the moving edge is
 							// pushed back from the fixed edge.
-							lefttop.X = rightbottom.X - 30;
+							lefttop.X = rightbottom.X - ClipMinMaxInfo.minTextWidth;
 						}
 					}
 
@@ -406,9 +406,9 @@ namespace TalvoNo.Editor
 					else
 					{
 						// 最小サイズチェック
-						if (rightbottom.Y - lefttop.Y < 30)
+						if (rightbottom.Y - lefttop.Y < ClipMinMaxInfo.minTextHeight)
 						{
-							lefttop.Y = rightbottom.Y - 30;
+							lefttop.Y = rightbottom.Y - ClipMinMaxInfo.minTextHeight;
 						}
 					}
 
@@ -438,9 +438,9 @@ namespace TalvoNo.Editor
 					else
 					{
 						// 最小サイズチェック
-						if (rightbottom.Y - lefttop.Y < 30)
+						if (rightbottom.Y - lefttop.Y < ClipMinMaxInfo.minTextHeight)
 						{
-							lefttop.Y = rightbottom.Y - 30;
+							lefttop.Y = rightbottom.Y - ClipMinMaxInfo.minTextHeight;
 						}
 					}
 
@@ -463,9 +463,9 @@ namespace TalvoNo.Editor
 					else
 					{
 						// 最小サイズチェック
-						if (rightbottom.X - lefttop.X < 30)
+						if (rightbottom.X - lefttop.X < ClipMinMaxInfo.minTextWidth)
 						{
-							lefttop.X = rightbottom.X - 30;
+							lefttop.X = rightbottom.X - ClipMinMaxInfo.minTextWidth;
 						}
 					}
 
@@ -677,34 +677,34 @@ namespace TalvoNo.Editor
 			{
 				// The shorter side must scale to at least 40 units, with a floor of 0.05; e.g. a
 				// 100-unit side gives 0.4.
-				this.minZoom = 40 / edit.Height;
+				this.minZoom = ClipMinMaxInfo.minImageHeight / edit.Height;
 			}
 			else
 			{
-				this.minZoom = 40 / edit.Width;
+				this.minZoom = ClipMinMaxInfo.minImageWidth / edit.Width;
 			}
 
-			if (this.minZoom < 0.05)
+			if (this.minZoom < ClipMinMaxInfo.minZoom)
 			{
-				this.minZoom = 0.05;
+				this.minZoom = ClipMinMaxInfo.minZoom;
 			}
 
 			// 最大値取得
-			double heightZoom = 2560 / edit.Width;
-			double widthZoom = 10000 / edit.Height;
+			double widthZoom = ClipMinMaxInfo.maxImageWidth / edit.Width;
+			double heightZoom = ClipMinMaxInfo.maxImageHeight / edit.Height;
 
-			if (heightZoom >= widthZoom)
-			{
-				this.maxZoom = widthZoom;
-			}
-			else
+			if (widthZoom >= heightZoom)
 			{
 				this.maxZoom = heightZoom;
 			}
-
-			if (this.maxZoom > 5)
+			else
 			{
-				this.maxZoom = 5;
+				this.maxZoom = widthZoom;
+			}
+
+			if (this.maxZoom > ClipMinMaxInfo.maxZoom)
+			{
+				this.maxZoom = ClipMinMaxInfo.maxZoom;
 			}
 		}
 
@@ -719,18 +719,18 @@ namespace TalvoNo.Editor
 			Size clipSize = new Size(this.clipRect.Width, this.clipRect.Height);
 			
 			// サイズ計算と最低サイズの調整
-			if (rightbottom.X - lefttop.X < 30)
+			if (rightbottom.X - lefttop.X < ClipMinMaxInfo.minTextWidth)
 			{
-				clipSize.Width = 30;
+				clipSize.Width = ClipMinMaxInfo.minTextWidth;
 			}
 			else
 			{
 				clipSize.Width = rightbottom.X - lefttop.X;
 			}
 
-			if (rightbottom.Y - lefttop.Y < 30)
+			if (rightbottom.Y - lefttop.Y < ClipMinMaxInfo.minTextHeight)
 			{
-				clipSize.Height = 30;
+				clipSize.Height = ClipMinMaxInfo.minTextHeight;
 			}
 			else
 			{

@@ -256,11 +256,11 @@ namespace TalvoNo.Editor
             double minWidth = 0;
             if (clipType == ClipTypes.Text)
             {
-                minWidth = 30;
+                minWidth = ClipMinMaxInfo.minTextWidth;
             }
             else
             {
-                minWidth = 40;
+                minWidth = ClipMinMaxInfo.minImageWidth;
             }
 
             // 計算後のＸ座標
@@ -320,11 +320,11 @@ namespace TalvoNo.Editor
             double minHeight = 0;
             if (clipType == ClipTypes.Text)
             {
-                minHeight = 30;
+                minHeight = ClipMinMaxInfo.minTextHeight;
             }
             else
             {
-                minHeight = 40;
+                minHeight = ClipMinMaxInfo.minImageHeight;
             }
 
             // 検査値を取得する
@@ -380,11 +380,11 @@ namespace TalvoNo.Editor
             double minWidth = 0;
             if (clipType == ClipTypes.Text)
             {
-                minWidth = 30;
+                minWidth = ClipMinMaxInfo.minTextWidth;
             }
             else
             {
-                minWidth = 40;
+                minWidth = ClipMinMaxInfo.minImageWidth;
             }
             // Text clips are capped at a width of 2560; image clips cannot extend past the source
             // image's right edge minus their crop offset.
@@ -431,11 +431,11 @@ namespace TalvoNo.Editor
             double minHeight = 0;
             if (clipType == ClipTypes.Text)
             {
-                minHeight = 30;
+                minHeight = ClipMinMaxInfo.minTextHeight;
             }
             else
             {
-                minHeight = 40;
+                minHeight = ClipMinMaxInfo.minImageHeight;
             }
 
             // Text clips are capped at a height of 10000; image clips at the source height minus

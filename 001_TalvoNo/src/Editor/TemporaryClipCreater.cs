@@ -389,7 +389,7 @@ namespace TalvoNo.Editor
                 this.CompleteInsertTemporaryClip(this.parentControl, new InsertTemporaryClipEventArgs(false, -1));
                 return false;
             }
-            if (bitmapSrc.PixelWidth < 15 || bitmapSrc.PixelHeight < 15)
+            if (bitmapSrc.PixelWidth < ClipMinMaxInfo.minInsertImage || bitmapSrc.PixelHeight < ClipMinMaxInfo.minInsertImage)
             {
                 MessageBoxEx.ShowMessage
                     (Properties.Resources.messageImageSizeOver2, Properties.Resources.messageTitle,
@@ -459,10 +459,10 @@ namespace TalvoNo.Editor
 
             // The preview never drops below 5% of the natural size. For example a 1000 pixel tall
             // picture at zoom 1 is at least 50 units tall.
-            if ((insertImage.Height / (imageSize.Height * pageManager.PaperZoom)) < 0.05)
+            if ((insertImage.Height / (imageSize.Height * pageManager.PaperZoom)) < ClipMinMaxInfo.minZoom)
             {
-                insertImage.Height = imageSize.Height * 0.05 * pageManager.PaperZoom;
-                insertImage.Width = imageSize.Width * 0.05 * pageManager.PaperZoom;
+                insertImage.Height = imageSize.Height * ClipMinMaxInfo.minZoom * pageManager.PaperZoom;
+                insertImage.Width = imageSize.Width * ClipMinMaxInfo.minZoom * pageManager.PaperZoom;
             }
 
             // Pulls the left edge back so the picture does not run past the right edge of the page
@@ -549,20 +549,20 @@ namespace TalvoNo.Editor
                 // A picture smaller than 40 units on either side at zoom 1 is enlarged so its
                 // shorter side becomes 40, keeping the aspect ratio, and is moved to end at the
                 // right edge of the page area.
-                if (imgSize.Height < (40 * pageManager.PaperZoom) || imgSize.Width < (40 * pageManager.PaperZoom))
+                if (imgSize.Height < (ClipMinMaxInfo.minImageHeight * pageManager.PaperZoom) || imgSize.Width < (ClipMinMaxInfo.minImageWidth * pageManager.PaperZoom))
                 {
                     double ratio = imgSize.Height / imgSize.Width;
 
                     if (ratio > 1)
                     {
-                        imgSize.Width = (40 * pageManager.PaperZoom);
+                        imgSize.Width = (ClipMinMaxInfo.minImageWidth * pageManager.PaperZoom);
                         imgSize.Height = (this.imageSize.Height * (imgSize.Width / this.imageSize.Width));
                         imgMargin.Left = TextResizableArea.Right- imgSize.Width;
                         zoom = imgSize.Height / pageManager.PaperZoom / this.imageSize.Height;
                     }
                     else
                     {
-                        imgSize.Height = (40 * pageManager.PaperZoom);
+                        imgSize.Height = (ClipMinMaxInfo.minImageHeight * pageManager.PaperZoom);
                         imgSize.Width = (this.imageSize.Width * (imgSize.Height / this.imageSize.Height));
                         imgMargin.Left = TextResizableArea.Right - imgSize.Width;
                         zoom = imgSize.Width / pageManager.PaperZoom / this.imageSize.Width;
@@ -713,8 +713,8 @@ namespace TalvoNo.Editor
             // than the page area.
             if (isMouseUp && tmp_x == 0 && tmp_y == 0)
             {
-                tmp_x = 200 * pageManager.PaperZoom;
-                tmp_y = 100 * pageManager.PaperZoom;
+                tmp_x = TextClipDefaultSize.width * pageManager.PaperZoom;
+                tmp_y = TextClipDefaultSize.height * pageManager.PaperZoom;
 
                 if (tmp_x > TextResizableArea.Width){ tmp_x = TextResizableArea.Width; }
                 if (tmp_y > TextResizableArea.Height) { tmp_y = TextResizableArea.Height; }
@@ -722,16 +722,16 @@ namespace TalvoNo.Editor
             
             // Each side is at least 30 units at zoom 1; the sign is kept so a drag up or left
             // still grows in that direction.
-            if (Math.Abs(tmp_x) < 30 * pageManager.PaperZoom)
+            if (Math.Abs(tmp_x) < ClipMinMaxInfo.minTextWidth * pageManager.PaperZoom)
             {
-                if(tmp_x >= 0){ tmp_x = 30 * pageManager.PaperZoom; }
-                else { tmp_x = -(30 * pageManager.PaperZoom); }
+                if(tmp_x >= 0){ tmp_x = ClipMinMaxInfo.minTextWidth * pageManager.PaperZoom; }
+                else { tmp_x = -(ClipMinMaxInfo.minTextWidth * pageManager.PaperZoom); }
             }
 
-            if (Math.Abs(tmp_y) < 30 * pageManager.PaperZoom)
+            if (Math.Abs(tmp_y) < ClipMinMaxInfo.minTextHeight * pageManager.PaperZoom)
             {
-                if(tmp_y >= 0){ tmp_y = 30 * pageManager.PaperZoom; }
-                else { tmp_y = -(30 * pageManager.PaperZoom); }
+                if(tmp_y >= 0){ tmp_y = ClipMinMaxInfo.minTextHeight * pageManager.PaperZoom; }
+                else { tmp_y = -(ClipMinMaxInfo.minTextHeight * pageManager.PaperZoom); }
             }
 
             Thickness imgMargin = new Thickness();
