@@ -775,11 +775,11 @@ namespace TalvoNo.Preview
                 double maxRatio = 1;
                 if (pageWidth > baseXpsOriginalWidth)
                 {
-                    maxRatio = (double)baseXpsOriginalWidth / (double)pageWidth;
+                    maxRatio = (double)baseXpsOriginalWidth / pageWidth;
                 }
                 // The page-to-source width ratio is floored to two decimals before maxRatio is
                 // applied. Example: a page width of 700 and a source width of 1000 give 0.70.
-                double sourceRatio = Math.Floor((double)pageWidth / (double)baseXpsOriginalWidth * 100) / 100 * maxRatio;
+                double sourceRatio = Math.Floor(pageWidth / (double)baseXpsOriginalWidth * 100) / 100 * maxRatio;
                 // The column gaps are taken off the scaled width, and what is left is split evenly
                 // among the columns. Example: 700 wide, 2 columns, gap 30 gives (700 - 30) / 2 =
                 // 335 per column.
@@ -815,20 +815,20 @@ namespace TalvoNo.Preview
             double pageCreationWidth = baseXpsOriginalWidth * ratio;
             double pageCreationHeight = pageHeight;
 
-            bool useSmallDct = true;
-            bool useLowQ = true;
+            bool isTextCutReduction = true;
+            bool isImageCutReduction = true;
             double sizeCheckHeight = pageCreationHeight;
-            // When the whole scaled source is shorter than one page, the small-DCT and low-quality
-            // options are turned off and only the scaled source height is measured.
+            // When the whole scaled source is shorter than one page, the text and image cut
+            // reductions are turned off and only the scaled source height is measured.
             if (baseXpsOriginalHeight * ratio < pageCreationHeight)
             {
-                useSmallDct = false;
-                useLowQ = false;
+                isTextCutReduction = false;
+                isImageCutReduction = false;
                 sizeCheckHeight = baseXpsOriginalHeight * ratio;
             }
 
             double totalHeight = editXps.GetXPSSizeEX(baseXpsFilePath, sizeCheckHeight, pageCreationHeight,
-                baseXpsOriginalHeight, 0, 0, baseXpsOriginalWidth, baseXpsOriginalHeight, ratio, useSmallDct, useLowQ);
+                baseXpsOriginalHeight, 0, 0, baseXpsOriginalWidth, baseXpsOriginalHeight, ratio, isTextCutReduction, isImageCutReduction);
             this.sourceTotalHeight = (int)Math.Ceiling(totalHeight);
             // Integer division of the truncated height by the truncated page height counts only
             // full pages; a trailing partial page is left out here and is counted by
@@ -891,7 +891,7 @@ namespace TalvoNo.Preview
                         previousPageCreationOffsetY = pageCreationOffsetYBase + pageHeight2;
                         pageCreationOffsetYBase = editXps.CreateSeparateXPS(baseXpsFilePath, pageCreationOffsetYBase, pageCreationOffsetYBase + pageHeight2,
                             currentPageCreationOffsetY, pageCreationHeight, baseXpsOriginalHeight, 0, 0, baseXpsOriginalWidth, baseXpsOriginalHeight,
-                            ratio, useSmallDct, useLowQ, contentElementIndex);
+                            ratio, isTextCutReduction, isImageCutReduction, contentElementIndex);
 
                         // The proxy XPS is a fresh copy of the page file. Any old copy is removed
                         // first, because File.Copy fails when the target already exists.
@@ -990,16 +990,16 @@ namespace TalvoNo.Preview
             double pageWidth, pageHeight;
             if (printerInfo.Direction == PrinterInformation.PrintDirection.Portrait)
             {
-                pageWidth = (double)printerInfo.SettingPrintTicket.PageMediaSize.Width.Value * param.ViewZoomRatio
+                pageWidth = printerInfo.SettingPrintTicket.PageMediaSize.Width.Value * param.ViewZoomRatio
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
-                pageHeight = (double)printerInfo.SettingPrintTicket.PageMediaSize.Height.Value * param.ViewZoomRatio
+                pageHeight = printerInfo.SettingPrintTicket.PageMediaSize.Height.Value * param.ViewZoomRatio
                     - hardMargin.Top - hardMargin.Bottom - optionMargin.Top - optionMargin.Bottom - contentMargin.Top - contentMargin.Bottom;
             }
             else
             {
-                pageWidth = (double)printerInfo.SettingPrintTicket.PageMediaSize.Height.Value * param.ViewZoomRatio
+                pageWidth = printerInfo.SettingPrintTicket.PageMediaSize.Height.Value * param.ViewZoomRatio
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
-                pageHeight = (double)printerInfo.SettingPrintTicket.PageMediaSize.Width.Value * param.ViewZoomRatio
+                pageHeight = printerInfo.SettingPrintTicket.PageMediaSize.Width.Value * param.ViewZoomRatio
                     - hardMargin.Top - hardMargin.Bottom - optionMargin.Top - optionMargin.Bottom - contentMargin.Top - contentMargin.Bottom;
             }
 
@@ -1019,9 +1019,9 @@ namespace TalvoNo.Preview
                 double maxRatio = 1;
                 if (pageWidth > baseXpsOriginalWidth * param.ViewZoomRatio)
                 {
-                    maxRatio = (baseXpsOriginalWidth * param.ViewZoomRatio) / (double)pageWidth;
+                    maxRatio = (baseXpsOriginalWidth * param.ViewZoomRatio) / pageWidth;
                 }
-                double sourceRatio = Math.Floor((double)pageWidth / (double)baseXpsOriginalWidth * 100) / 100 * maxRatio;
+                double sourceRatio = Math.Floor(pageWidth / (double)baseXpsOriginalWidth * 100) / 100 * maxRatio;
                 double xpsPageWidth = (((double)baseXpsOriginalWidth * sourceRatio) - layoutMarginPix) / (double)printerInfo.PrintColumn;
 
                 ratio = Math.Round((xpsPageWidth) / (double)baseXpsOriginalWidth, 3);
@@ -1040,18 +1040,18 @@ namespace TalvoNo.Preview
             double pageCreationWidth = baseXpsOriginalWidth * ratio;
             double pageCreationHeight = pageHeight;
 
-            bool useSmallDct = true;
-            bool useLowQ = true;
+            bool isTextCutReduction = true;
+            bool isImageCutReduction = true;
             double sizeCheckHeight = pageCreationHeight;
             if (baseXpsOriginalHeight * ratio < pageCreationHeight)
             {
-                useSmallDct = false;
-                useLowQ = false;
+                isTextCutReduction = false;
+                isImageCutReduction = false;
                 sizeCheckHeight = baseXpsOriginalHeight * ratio;
             }
 
             double totalHeight = editXps.GetXPSSizeEX(baseXpsFilePath, sizeCheckHeight, pageCreationHeight,
-                baseXpsOriginalHeight, 0, 0, baseXpsOriginalWidth, baseXpsOriginalHeight, ratio, useSmallDct, useLowQ);
+                baseXpsOriginalHeight, 0, 0, baseXpsOriginalWidth, baseXpsOriginalHeight, ratio, isTextCutReduction, isImageCutReduction);
             this.sourceTotalHeight = (int)Math.Ceiling(totalHeight);
 
             this.sourceWidth = (int)(baseXpsOriginalWidth * ratio);
@@ -1084,7 +1084,7 @@ namespace TalvoNo.Preview
                 {
                     previousPageCreationOffsetY = pageCreationOffsetYBase + pageHeight2;
                     pageCreationOffsetYBase = editXps.CreateSeparateXPS(baseXpsFilePath, pageCreationOffsetYBase, pageCreationOffsetYBase + pageHeight2, currentPageCreationOffsetY,
-                        pageCreationHeight, baseXpsOriginalHeight, 0, 0, baseXpsOriginalWidth, baseXpsOriginalHeight, ratio, useSmallDct, useLowQ, contentElementIndex);
+                        pageCreationHeight, baseXpsOriginalHeight, 0, 0, baseXpsOriginalWidth, baseXpsOriginalHeight, ratio, isTextCutReduction, isImageCutReduction, contentElementIndex);
                     int targetWidth = (int)(pageWidth2 / ratio);
                     int targetHeight = (int)(pageHeight2 / ratio);
 
@@ -1660,27 +1660,27 @@ namespace TalvoNo.Preview
             double pageWidth, pageHeight, fixedWidth, xpsPixelWidth, xpsPixelHeight;
             if (printerInformation.Direction == PrinterInformation.PrintDirection.Portrait)
             {
-                pageWidth = (double)(printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio)
+                pageWidth = printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
-                pageHeight = (double)(printerInformation.SettingPrintTicket.PageMediaSize.Height.Value * this.currentViewZoomRatio)
+                pageHeight = printerInformation.SettingPrintTicket.PageMediaSize.Height.Value * this.currentViewZoomRatio
                     - hardMargin.Top - hardMargin.Bottom - optionMargin.Top - optionMargin.Bottom - contentMargin.Top - contentMargin.Bottom;
-                fixedWidth = (double)printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio
+                fixedWidth = printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio
                     - hardMargin.Left - hardMargin.Right;
-                xpsPixelWidth = (double)(printerInformation.SettingPrintTicket.PageMediaSize.Width.Value)
+                xpsPixelWidth = printerInformation.SettingPrintTicket.PageMediaSize.Width.Value
                     - _hardMargin.Left - _hardMargin.Right - _optionMargin.Left - _optionMargin.Right - _contentMargin.Left - _contentMargin.Right;
-                xpsPixelHeight = (double)(printerInformation.SettingPrintTicket.PageMediaSize.Height.Value)
+                xpsPixelHeight = printerInformation.SettingPrintTicket.PageMediaSize.Height.Value
                     - _hardMargin.Top - _hardMargin.Bottom - _optionMargin.Top - _optionMargin.Bottom - _contentMargin.Top - _contentMargin.Bottom;
             }
             else
             {
-                pageWidth = (double)printerInformation.SettingPrintTicket.PageMediaSize.Height.Value * this.currentViewZoomRatio
+                pageWidth = printerInformation.SettingPrintTicket.PageMediaSize.Height.Value * this.currentViewZoomRatio
                     - hardMargin.Left - hardMargin.Right - optionMargin.Left - optionMargin.Right - contentMargin.Left - contentMargin.Right;
-                pageHeight = (double)printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio
+                pageHeight = printerInformation.SettingPrintTicket.PageMediaSize.Width.Value * this.currentViewZoomRatio
                     - hardMargin.Top - hardMargin.Bottom - optionMargin.Top - optionMargin.Bottom - contentMargin.Top - contentMargin.Bottom;
-                fixedWidth = (double)printerInformation.SettingPrintTicket.PageMediaSize.Height.Value * this.currentViewZoomRatio
+                fixedWidth = printerInformation.SettingPrintTicket.PageMediaSize.Height.Value * this.currentViewZoomRatio
                     - hardMargin.Left - hardMargin.Right;
-                xpsPixelWidth = (double)printerInformation.SettingPrintTicket.PageMediaSize.Height.Value - _hardMargin.Left - _hardMargin.Right - _optionMargin.Left - _optionMargin.Right - _contentMargin.Left - _contentMargin.Right;
-                xpsPixelHeight = (double)printerInformation.SettingPrintTicket.PageMediaSize.Width.Value - _hardMargin.Top - _hardMargin.Bottom - _optionMargin.Top - _optionMargin.Bottom - _contentMargin.Top - _contentMargin.Bottom;
+                xpsPixelWidth = printerInformation.SettingPrintTicket.PageMediaSize.Height.Value - _hardMargin.Left - _hardMargin.Right - _optionMargin.Left - _optionMargin.Right - _contentMargin.Left - _contentMargin.Right;
+                xpsPixelHeight = printerInformation.SettingPrintTicket.PageMediaSize.Width.Value - _hardMargin.Top - _hardMargin.Bottom - _optionMargin.Top - _optionMargin.Bottom - _contentMargin.Top - _contentMargin.Bottom;
             }
             int columnWidth = this.printerInformation.PrintColumn;
             if (this.previewData == null)
