@@ -1956,10 +1956,9 @@ namespace TalvoNo
             double bottom = 0;
             foreach (double testBottom in autoArrangeBottomPos)
             {
-                double b = (double)testBottom;
-                if (bottom < b)
+                if (bottom < testBottom)
                 {
-                    bottom = b;
+                    bottom = testBottom;
                 }
             }
 

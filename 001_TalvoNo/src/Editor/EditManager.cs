@@ -254,8 +254,7 @@ namespace TalvoNo.Editor
 
         public Point PreviewToPoint(Point previewPoint)
         {
-            Point temp = PositionConverter.ConvertViewToPrintPoint(pageAreas.ToArray(), previewPoint, line, viewZoom, IsAdjustCursorUpper(), editorialSize);
-            return temp;
+            return PositionConverter.ConvertViewToPrintPoint(pageAreas.ToArray(), previewPoint, line, viewZoom, IsAdjustCursorUpper(), editorialSize);
         }
 
         /// <summary>

@@ -656,12 +656,12 @@ namespace TalvoNo.Preview
 
             SetLabelPos();
 
-            // The 10 and 22 px offsets put each grip just outside its edge and in the arrow band.
+            // The 10 px and ArrowSize offsets put each grip just outside its edge and in the arrow band.
             // These differ from the offsets the PaperSize setter uses.
-            gripLeft.Margin = new Thickness(rectIn.Margin.Left - 10, rectOut.Margin.Top - 22, 0, 0);
-            gripTop.Margin = new Thickness(rectOut.Margin.Left - 22, rectIn.Margin.Top - 10, 0, 0);
-            gripRight.Margin = new Thickness(rectIn.Margin.Left + rectIn.Width - 10, rectOut.Margin.Top - 22, 0, 0);
-            gripBottom.Margin = new Thickness(rectOut.Margin.Left - 22, rectIn.Margin.Top + rectIn.Height - 10, 0, 0);
+            gripLeft.Margin = new Thickness(rectIn.Margin.Left - 10, rectOut.Margin.Top - ArrowSize, 0, 0);
+            gripTop.Margin = new Thickness(rectOut.Margin.Left - ArrowSize, rectIn.Margin.Top - 10, 0, 0);
+            gripRight.Margin = new Thickness(rectIn.Margin.Left + rectIn.Width - 10, rectOut.Margin.Top - ArrowSize, 0, 0);
+            gripBottom.Margin = new Thickness(rectOut.Margin.Left - ArrowSize, rectIn.Margin.Top + rectIn.Height - 10, 0, 0);
         
             UpdateGeometry();
         }

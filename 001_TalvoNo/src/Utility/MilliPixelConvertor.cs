@@ -53,14 +53,12 @@ namespace TalvoNo.Utility
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Thickness ratio = UnitConverter.OnePercentOfInchToPixel((Thickness)value, ApplicationConfigurations.ApplicationXDpi, ApplicationConfigurations.ApplicationYDpi);
-            return ratio;
+            return UnitConverter.OnePercentOfInchToPixel((Thickness)value, ApplicationConfigurations.ApplicationXDpi, ApplicationConfigurations.ApplicationYDpi);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Thickness ratio = UnitConverter.PixelToOnePercentOfInch((Thickness)value, ApplicationConfigurations.ApplicationXDpi, ApplicationConfigurations.ApplicationYDpi);
-            return ratio;
+            return UnitConverter.PixelToOnePercentOfInch((Thickness)value, ApplicationConfigurations.ApplicationXDpi, ApplicationConfigurations.ApplicationYDpi);
         }
     }
     /// <summary>
