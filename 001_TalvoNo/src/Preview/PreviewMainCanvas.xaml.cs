@@ -401,22 +401,22 @@ namespace TalvoNo.Preview
             lock (customPageDataList)
             {
                 double y = 0;
-                int yetCount = 0;
+                int columnCount = 0;
                 double x = 0;
-                double tmpleft = 0;
+                double firstLeft = 0;
 
                 foreach (CustomPageData customPageData in customPageDataList)
                 {
-                    if (yetCount == 0)
+                    if (columnCount == 0)
                     {
-                        yetCount = 1;
+                        columnCount = 1;
                         y = customPageData.PageArea.Top;
                         x = customPageData.PageArea.Width;
-                        tmpleft = customPageData.PageArea.Left;
+                        firstLeft = customPageData.PageArea.Left;
                     }
                     else if (y == customPageData.PageArea.Top)
                     {
-                        yetCount++; //横の列数
+                        columnCount++; //横の列数
                     }
 
                     // A 50 margin is kept below the lowest page. The canvas is never made shorter
@@ -431,7 +431,7 @@ namespace TalvoNo.Preview
                 // Width = page width × pages in the first row + twice the left inset + 30 for each
                 // gap between columns. Example: 3 pages of 200 with left 30 gives 600 + 60 + 60 =
                 // 720. Pages are assumed to share the width of the first one.
-                width = ((x * yetCount) + tmpleft * 2) + ((yetCount - 1) * 30);
+                width = ((x * columnCount) + firstLeft * 2) + ((columnCount - 1) * 30);
             }
 
             if (size.Height >= height)
