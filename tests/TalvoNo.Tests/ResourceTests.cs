@@ -33,7 +33,7 @@ namespace TalvoNo.Tests
         [Fact]
         public void EveryImageTheProgramLoadsIsBuiltIn()
         {
-            string[] images = Directory.EnumerateFiles(Path.Combine(RepositoryRoot(), "001_TalvoNo", "src"), "*.*", SearchOption.AllDirectories)
+            string[] images = Directory.EnumerateFiles(Path.Combine(RepositoryRoot(), "TalvoNo", "src"), "*.*", SearchOption.AllDirectories)
                 .Where(path => (path.EndsWith(".cs") || path.EndsWith(".xaml")) && !path.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
                 .SelectMany(path => Regex.Matches(File.ReadAllText(path), @"Images/[\w.]+\.png").Cast<Match>())
                 .Select(m => m.Value.ToLowerInvariant()).Distinct().ToArray();
@@ -51,7 +51,7 @@ namespace TalvoNo.Tests
         private static string RepositoryRoot()
         {
             DirectoryInfo folder = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(folder.FullName, "001_TalvoNo")))
+            while (!Directory.Exists(Path.Combine(folder.FullName, "TalvoNo")))
             {
                 folder = folder.Parent;
             }
