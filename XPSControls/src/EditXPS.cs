@@ -740,7 +740,7 @@ namespace XPSControls
 
             double newY = 0;
 
-            double yQ = FirstCutLine;
+            double cutY = FirstCutLine;
 
             // This is an upper bound on the number of pages. For example, FixedPageHeight 2500 and
             // PageHeight 1000 give 2 + 1 = 3, then 4 because of the remainder. Moved cuts can make
@@ -756,9 +756,9 @@ namespace XPSControls
 
                 
 
-                // LastY starts at the planned cut yQ and can only move up, to the top of text or
+                // LastY starts at the planned cut cutY and can only move up, to the top of text or
                 // an image that crosses the cut, so that element moves whole to the next page.
-                double LastY = yQ;
+                double LastY = cutY;
                 /****************************************************************
                          * 
                          * Read Xml
@@ -803,7 +803,7 @@ namespace XPSControls
                                             // only while the cut is above the clip bottom, only if
                                             // the text starts left of the clip's right edge, and
                                             // only if the text reaches the cut or goes below it.
-                                            if (bIsFirst == true && yQ < ClipRect_y + ClipRect_Height && buff.Left <= ClipRect_Right && buff.Bottom >= yQ)                                            
+                                            if (bIsFirst == true && cutY < ClipRect_y + ClipRect_Height && buff.Left <= ClipRect_Right && buff.Bottom >= cutY)                                            
                                             {
                                                 if (LastY > top)
                                                 {
@@ -856,10 +856,10 @@ namespace XPSControls
                                                 // empty.
                                                 if (bIsFirst && TileMode < 0
                                                     && buff.Height < PageHeight * 0.4
-                                                    && yQ < ClipRect_y + ClipRect_Height
+                                                    && cutY < ClipRect_y + ClipRect_Height
                                                     && buff.Left <= ClipRect_Right
                                                     && buff.Right >= ClipRect_Left
-                                                    && buff.Bottom >= yQ)
+                                                    && buff.Bottom >= cutY)
                                                 {
                                                     // An image that spans the whole page height from the
                                                     // top is treated as a background and never moves the
@@ -955,10 +955,10 @@ namespace XPSControls
                 }                
                 Rreader.Close();
                 // This adds the height of the page that has just been laid out, from its top
-                // (newY) to its cut (yQ).
-                res += yQ - newY;
+                // (newY) to its cut (cutY).
+                res += cutY - newY;
 
-                if (yQ >= FixedPageHeight)
+                if (cutY >= FixedPageHeight)
                 {
                     break;
                 }
@@ -968,12 +968,12 @@ namespace XPSControls
                 // any further cut moves.
                 if (newY + PageHeight > FixedPageHeight)
                 {
-                    yQ = FixedPageHeight;
+                    cutY = FixedPageHeight;
                     bIsFirst = false;
                 }
                 else
                 {
-                    yQ = newY + PageHeight;
+                    cutY = newY + PageHeight;
                 }
 
             }

@@ -625,12 +625,12 @@ namespace TalvoNo.Preview
             // The help path is read from HKLM. A missing key would make regkey null.
             string helpPath = (string)regkey.GetValue("HelpPath02");                
 
-            System.Diagnostics.Process proccessMessage = new System.Diagnostics.Process();
-            proccessMessage.StartInfo = new System.Diagnostics.ProcessStartInfo(TalvoNo.Utility.ApplicationConfigurations.InternetExplorerFileName, helpPath);
+            System.Diagnostics.Process helpProcess = new System.Diagnostics.Process();
+            helpProcess.StartInfo = new System.Diagnostics.ProcessStartInfo(TalvoNo.Utility.ApplicationConfigurations.InternetExplorerFileName, helpPath);
             //説明書を表示
-            proccessMessage.Start();
-            proccessMessage.Dispose();
-            proccessMessage = null;
+            helpProcess.Start();
+            helpProcess.Dispose();
+            helpProcess = null;
         }
         #endregion
 
