@@ -421,35 +421,35 @@ namespace TalvoNo
 
             gridDrawingGropu = null;
 
-            // The worker is stopped by setting threadCancel and joining; a live worker is always
-            // awaited, whether running, sleeping or waiting.
-            if (pngThread != null && pngThread.IsAlive)
-            {
-                threadCancel = true;
-                if (pngThread.IsAlive)
-                {
-                    pngThread.Join();
-                }
-            }
-
-            // The flag is cleared before the refresh thread is checked, so a stop request reaches
-            // one worker at a time.
-            threadCancel = false;
-            if (refreshPngThread != null && refreshPngThread.IsAlive)
-            {
-                threadCancel = true;
-                if (refreshPngThread.IsAlive)
-                {
-                    refreshPngThread.Join();
-                }
-            }
-
-            threadCancel = false;
+            StopConversionThreads();
             if (pageManager != null)
             {
                 // Re-initialising starts a new conversion pass with the new editorial size.
                 Initialize(pageManager, clipListHelper, gridData, editorElement, editionalSize);
             }
+        }
+
+        /// <summary>
+        /// Stops both conversion workers by setting threadCancel and joining; a live worker is
+        /// always awaited, whether running, sleeping or waiting. The flag is cleared before the
+        /// refresh thread is checked, so a stop request reaches one worker at a time.
+        /// </summary>
+        private void StopConversionThreads()
+        {
+            if (pngThread != null && pngThread.IsAlive)
+            {
+                threadCancel = true;
+                pngThread.Join();
+            }
+
+            threadCancel = false;
+            if (refreshPngThread != null && refreshPngThread.IsAlive)
+            {
+                threadCancel = true;
+                refreshPngThread.Join();
+            }
+
+            threadCancel = false;
         }
 
         /// <summary>
@@ -1445,17 +1445,7 @@ namespace TalvoNo
         /// <param name="text">If true, it is valid for text.</param>
         public void SetEviction(bool image, bool text)
         {
-            if (pngThread != null && pngThread.IsAlive)
-            {
-                threadCancel = true;
-                pngThread.Join();
-            }
-            if (refreshPngThread != null && refreshPngThread.IsAlive)
-            {
-                threadCancel = true;
-                refreshPngThread.Join();
-            }
-            threadCancel = false;
+            StopConversionThreads();
 
             evictionImage = image;
             evictionText = text;
