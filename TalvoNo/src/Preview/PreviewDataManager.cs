@@ -655,10 +655,7 @@ namespace TalvoNo.Preview
             this.cancelCreateXps = true;
             lock (this.pngQueue)
             {
-                if (this.pngQueue.Count != 0)
-                {
-                    this.pngQueue.Clear();
-                }
+                this.pngQueue.Clear();
             }
             return this.beginCreatePreviewData(information, ratio, viewZoomRatio);
         }
