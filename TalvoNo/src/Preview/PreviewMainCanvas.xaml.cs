@@ -88,10 +88,9 @@ namespace TalvoNo.Preview
             {
                 return;
             }
-            // The page areas are rebuilt from the current layout, then setMainCanvasSize and a
-            // repaint follow.
+            // The page areas and the canvas size are rebuilt from the current layout, then a
+            // repaint follows.
             this.initializeView();
-            this.setMainCanvasSize();
             this.InvalidateVisual();
         }
 
