@@ -20,6 +20,8 @@ namespace TalvoNo.Preview
         {
             #region バリデーションチェック
 
+            Bitmap bmp = null;
+            BitmapData bmpData = null;
             try
             {
                 // A missing file is reported as not blank.
@@ -29,30 +31,29 @@ namespace TalvoNo.Preview
                 }
                 #endregion
 
-                Bitmap bmp = new Bitmap(targetPath);
+                bmp = new Bitmap(targetPath);
 
-                BitmapData bmpData = bmp.LockBits(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadWrite, bmp.PixelFormat);
+                // The bits are read as 24-bit RGB whatever the file holds, so a pixel is 3 bytes;
+                // each row takes Stride bytes, of which the first width times 3 are pixels.
+                bmpData = bmp.LockBits(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
                 IntPtr ptr = bmpData.Scan0;
+                int pixelBytes = bmp.Width * 3;
 
-                // The buffer assumes 3 bytes per pixel and no row padding, which matches only
-                // 24-bit formats where the stride equals width times 3.
-                byte[] rgb = new byte[bmp.Width * bmp.Height * 3];
+                byte[] rgb = new byte[bmpData.Stride * bmp.Height];
 
                 #region 描画処理
 
-                System.Runtime.InteropServices.Marshal.Copy(ptr, rgb, 0, bmp.Width * bmp.Height * 3);
+                System.Runtime.InteropServices.Marshal.Copy(ptr, rgb, 0, rgb.Length);
                 bool isWhite = true;
-                for (int i = 0; i < bmp.Width * bmp.Height * 3; i++)
+                for (int i = 0; i < rgb.Length; i++)
                 {
                     // A pixel counts as white only when all three of its channel bytes are 255.
-                    if (rgb[i] != 255)
+                    if (i % bmpData.Stride < pixelBytes && rgb[i] != 255)
                     {
                         isWhite = false;
                         break;
                     }
                 }
-
-                bmp.UnlockBits(bmpData);
 
                 #endregion
 
@@ -62,6 +63,18 @@ namespace TalvoNo.Preview
             {
                 // Any load or read failure is treated as not blank.
                 return false;
+            }
+            finally
+            {
+                // On every path the bits are unlocked and the file is released.
+                if (bmpData != null)
+                {
+                    bmp.UnlockBits(bmpData);
+                }
+                if (bmp != null)
+                {
+                    bmp.Dispose();
+                }
             }
 
         }
