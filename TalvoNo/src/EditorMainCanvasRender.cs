@@ -128,6 +128,10 @@ namespace TalvoNo
         /// </summary>
         private List<ClipData> refreshClipList;
         /// <summary>
+        /// Held while a worker changes the clips' part lists and while Draw reads them.
+        /// </summary>
+        private readonly object partListLock = new object();
+        /// <summary>
         /// If true, it means that EditorMainCanvasRender is initilized.
         /// </summary>
         private bool isInitialized;
@@ -555,7 +559,10 @@ namespace TalvoNo
 
             DrawPaper(dc, out pageRectList, out contentRectList, hardMargin, contentMargin);
             DrawGrid(dc, pageRectList, contentRectList, contentMargin);
-            DrawClips(dc, pageRectList, contentRectList, contentMargin);
+            lock (partListLock)
+            {
+                DrawClips(dc, pageRectList, contentRectList, contentMargin);
+            }
             DrawTemporaryClipArea(dc, pageRectList, contentRectList);
             DrawTemporaryText(dc, pageRectList);
             DrawTemporaryImage(dc, contentRectList);
@@ -1728,7 +1735,10 @@ namespace TalvoNo
 
             if (evictionImage || evictionText)
             {
-                AdjustEvictionBottomClipPos(clipData, ctrlData, ctrlEviction, ctrlNumber, remain, ref addCtrlData);
+                lock (partListLock)
+                {
+                    AdjustEvictionBottomClipPos(clipData, ctrlData, ctrlEviction, ctrlNumber, remain, ref addCtrlData);
+                }
             }
 
             // The value named y is the clip width in source units (eviction width divided by clip
@@ -1997,7 +2007,10 @@ namespace TalvoNo
                     // so new clips still get placed.
                     if (diffHeight != 0 || nextClipData.Restore == false)
                     {
-                        OffsetNextClips(pageNumList, (clipNumber + 1), diffHeight);
+                        lock (partListLock)
+                        {
+                            OffsetNextClips(pageNumList, (clipNumber + 1), diffHeight);
+                        }
                     }
 
                     oldHeights = new List<double>();
@@ -2041,7 +2054,10 @@ namespace TalvoNo
                 {
                     if (clip.GetClipType() == ClipTypes.Image)
                     {
-                        clip.SetClipControlSizeData(editionalSize);
+                        lock (partListLock)
+                        {
+                            clip.SetClipControlSizeData(editionalSize);
+                        }
                     }
                 }
             }
