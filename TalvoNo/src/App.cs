@@ -43,6 +43,15 @@ namespace TalvoNo
                 return 1;
             }
 
+            // Every window is set up from a supported printer's ticket, so none opens without one.
+            if (PrinterConfigurator.GetPrintQueueArray().Length == 0)
+            {
+                MessageBox.Show(TalvoNo.Properties.Resources.messagePrinterNone, TalvoNo.Properties.Resources.messageTitle,
+                    MessageBoxButton.OK, MessageBoxImage.Hand);
+                RENVANEXLogger.EndLogging();
+                return 1;
+            }
+
             App app = new App();
             RENVANEXInvoker.Startup(app.Dispatcher);
             app.DispatcherUnhandledException += App_DispatcherUnhandledException;
