@@ -419,11 +419,11 @@ namespace TalvoNo.Editor
             clip.Width *= editedData.ClipZoom;
             clip.Height *= editedData.ClipZoom;
             PositionConverter.PagePositionRect[] pageRect = PositionConverter.ConvertPrintToPageRect(editorialSize, clip);
-            PageNumber = pageRect[0].PageNumber;
             /// 何枚にまたがるか求める
             int pageCount = pageRect.GetLength(0);
             // With no page pieces the existing parts are left as they are.
             if (pageCount <= 0) { return; }
+            PageNumber = pageRect[0].PageNumber;
             if (GetClipType() == ClipTypes.Text)
             {
                 // Text clips are never split; only the first page piece is used.
