@@ -381,7 +381,7 @@ namespace TalvoNo.Editor
 
         private void comboFontSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (comboFont.Items.Count > 1)
+            if (comboFontSize.Items.Count > 1)
             {
                 if (TextPropertyChanged != null)
                     TextPropertyChanged(this, EventArgs.Empty);
